@@ -188,7 +188,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //最初から0なら初期化
             viewStream.Position = 0;
             BinaryFormatter serializer = new BinaryFormatter();
-            Hashtable table = Hashtable.Synchronized(new Hashtable());
+            Hashtable table = new Hashtable();
             //シリアル化して格納する
             serializer.Serialize(viewStream, table);
         }
