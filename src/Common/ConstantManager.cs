@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using LicenceKeyManage;
+using static Lorvolin.Bus.Asx.FW.Common.LicenceKeyManage;
 
 namespace Lorvolin.Bus.Asx.FW.Common
 {
@@ -903,7 +903,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public static string GetAssemblyPath()
         {
             string assemblyFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            int yen = assemblyFilePath.LastIndexOf('\\');
+            int yen = assemblyFilePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             return assemblyFilePath.Substring(0, yen);
         }
 

@@ -11,9 +11,6 @@ using Microsoft.VisualBasic;
 using Lorvolin.Bus.Asx.FW.APLogLib;
 
 using Lorvolin.Bus.Asx.Logic.LicenceRemoteObject;
-using Lorvolin.Bus.Asx.Logic.LicenceRemoteObject.Common;
-using Lorvolin.Bus.Asx.Logic.LicenceRemoteObject.Exception;
-using Lorvolin.Bus.Asx.Logic.LicenceRemoteObject.Const;
 using Lorvolin.Bus.Asx.Logic.RegistryRemoteObject;
 
 

@@ -46,6 +46,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         private const string SETUP_PRODUCT_ID = @"3C8CACD6-24D2-428B-B85B-A698002803B8";
         private const string LICENCE_KEY = "LicenceUserID";
         private const int SAMPLE_DAYS = 90;
+        private const int ZERO = 0;
+        private const int SEVEN = 7;
+        private const int EIGHT = 8;
         private const string DEMO_REGISTKEY_ASM200 = "0000001000000001";
         private const string DEMO_REGISTKEY_ASM20 = "0000002000000001";
         private const string DEMO_REGISTKEY_ASM300 = "0000001000000002";
@@ -54,7 +57,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         private const string DEMO_REGISTKEY_ASE203 = "0000003000000003";
         private const string DEMO_REGISTKEY_ASE204 = "0000003000000004";
         private const string DEMO_REGISTKEY_ASE250 = "0000004000000050";
-        private const string DEMO_REGISTKEY_MIKAMI = "0000009000000001";
+        private const string DEMO_REGISTKEY_ZENTELIX = "0000009000000001";
         private const string DEMO_REGISTKEY_FACESEARCH = "0000009000000009";
         private const string DEMO_REGISTKEY_ASE205 = "0000003000000005";
         private const string DEMO_REGISTKEY_HEATMAP = "0000004000000001";
@@ -68,7 +71,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         private const string DEMO_REGISTRATIONNO_ASE203 = "003000003000";
         private const string DEMO_REGISTRATIONNO_ASE204 = "004000003000";
         private const string DEMO_REGISTRATIONNO_ASE250 = "000000004500";
-        private const string DEMO_REGISTRATIONNO_MIKAMI = "001000009000";
+        private const string DEMO_REGISTRATIONNO_ZENTELIX = "001000009000";
         private const string DEMO_REGISTRATIONNO_FACESEARCH = "009000009000";
         private const string DEMO_REGISTRATIONNO_ASE205 = "005000003000";
         private const string DEMO_REGISTRATIONNO_HEATMAP = "001000004000";
@@ -238,8 +241,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
             // ローカルの場合はリモートオブジェクトが存在しないため初期化処理をスルー
             if (!_local)
             {
-                if (ChannelServices.GetChannel("ipc client") == null)
-                    ChannelServices.RegisterChannel(new IpcClientChannel(), true);
+                IpcClientChannel channel = new IpcClientChannel();
+                if (ChannelServices.GetChannel(channel.ChannelName) == null)
+                    ChannelServices.RegisterChannel(channel, Environment.OSVersion.Platform == PlatformID.Win32NT);
                 msg = (LicenceRemoteObject)Activator.GetObject(typeof(Lorvolin.Bus.Asx.Logic.LicenceRemoteObject.LicenceRemoteObject), "ipc://licenceReg/message");
             }
             // （注意）デバッグ実行でビルドが64/32どちらにも設定されている場合は64bitOSとして取得されるため、

@@ -146,7 +146,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public static string GetAssemblyPath()
         {
             string exefullpath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            int i = exefullpath.LastIndexOf('\\');
+            int i = exefullpath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             return exefullpath.Substring(0, i);
         }
 

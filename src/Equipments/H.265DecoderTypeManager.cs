@@ -110,7 +110,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         public static string GetAssemblyPath()
         {
             string filePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            int filePos = filePath.LastIndexOf('\\');
+            int filePos = filePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             return filePath.Substring(0, filePos);
         }
 

@@ -160,7 +160,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             // 実行アセンブリのロケーションを取得
             string FullPath = Assembly.GetExecutingAssembly().Location;
             // パスのみ取得
-            int pos2=FullPath.LastIndexOf('\\');
+            int pos2=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             return FullPath.Substring(0, pos2);
         }
 

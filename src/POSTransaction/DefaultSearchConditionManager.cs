@@ -137,7 +137,7 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
             string strPath = myAssembly.Location;
 
             // Pathの区切り文字は"\"です。
-            int nPos = strPath.LastIndexOf('\\');
+            int nPos = strPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 
             // Assemblyのあるフォルダを取得できる
             return strPath.Substring(0, nPos);
