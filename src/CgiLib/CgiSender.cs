@@ -180,7 +180,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             httpConnection.Send(urlArgument, timeOut, retryFrequency, retryWaitingTime, notRetryAtStatusNG, out statusCode, out response, is_thread, out isComErr);
             
             AnalyzerData analyzerData = cgiData.AnalyzerData;
-            if (analyzerData != null || httpConnection.IsCAL)
+            if (analyzerData != null)
             {
                 string assembly = analyzerData.Assembly;
                 string className = analyzerData.ClassName;
@@ -296,7 +296,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             {
                 bool isFirstParam = false;
 
-                if (paramDataCollection.Count == 0 && args == null)
+                if (paramDataCollection.Count == 0)
                 {
                     isFirstParam = true;
                     buf.Append("?");

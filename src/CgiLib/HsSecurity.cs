@@ -49,7 +49,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         public const string CRYPT_MODE_HTTP_DL = "3";
 
         /// <summary> MMF名 </summary>
-        public const SharedMemoryName MMF_NAME = SharedMemoryName.ASM200D9A0C118099C4586B891F1359C3699C1;
+        public const SharedMemoryName MMF_NAME = SharedMemoryName.AXA;
 
         /// <summary> Mutex名 </summary>
         public const string MUTEX_NAME = "MUTEXD9A0C118099C4586B891F1359C3699C1";
@@ -250,7 +250,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
 
                 //エラー判定
                 int idx = sResBody.IndexOf(AS60_ERR);
-                if (0 >= idx)
+                if (0 > idx)
                 {
                     return;
                 }

@@ -462,6 +462,10 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
             {
                 _statusCode = HttpStatusCode.InternalServerError;
                 _cgiRetSentence = string.Empty;
+                _isErr = false;
+                _exeption = null;
+                _authenticationErr = false;
+                _httpBody = null;
 
                 for (int i = 0; i < _retryFrequency + 1; i++)
                 {

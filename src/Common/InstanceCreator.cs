@@ -1,0 +1,21 @@
+using System.Reflection;
+
+namespace Lorvolin.Bus.Asx.FW.Common
+{
+    /// <summary>
+    /// アセンブリファイルとクラス名からインスタンスを生成する
+    /// </summary>
+    public static class InstanceCreator
+    {
+        /// <summary>
+        /// 指定アセンブリファイルを読み込み、指定クラスのインスタンスを生成する
+        /// </summary>
+        /// <param name="assemblyFilePath">アセンブリファイルのパス</param>
+        /// <param name="className">クラスの完全名</param>
+        /// <returns>生成したインスタンス（クラスがない場合はnull）</returns>
+        public static object FromName(string assemblyFilePath, string className)
+        {
+            return Assembly.LoadFrom(assemblyFilePath).CreateInstance(className);
+        }
+    }
+}
