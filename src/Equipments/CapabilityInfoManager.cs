@@ -22,7 +22,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
     {
         #region シングルトンパターン
         static object _syncRoot = new Object();                 //!< スレッド同期用オブジェクト
-        static string _fileName = @"C:\ProgramData\Lorvolin\ASM300\capabilityinfo.xml";     //!< Capability情報保存ファイルパス
+        static string _fileName = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Lorvolin\ASM300\capabilityinfo.xml";     //!< Capability情報保存ファイルパス
         static string _fileNameB = ConstantManager.GetApplicationXmlPath() + @"\capabilityinfo.xml";     //!< Capability情報保存ファイルパス（ベース）
         #endregion
 
