@@ -125,7 +125,7 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
 
             string strPath = myAssembly.Location;
 
-            // Pathの区切り文字は"\"です。
+            // Pathの区切り文字(Windowsは"\")
             int nPos = strPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 
             // Assemblyのあるフォルダを取得できる
