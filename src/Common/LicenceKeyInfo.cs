@@ -105,7 +105,6 @@ namespace Lorvolin.Bus.Asx.FW.Common
     public enum REGISTRATIONEXISTENCE
     {
         NOTREGISTERED = 0,
-        REGISTERED = 1,
     }
 
     /// <summary>
