@@ -1003,7 +1003,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
             {
                 if (string.IsNullOrEmpty(_instrallationInfo.ModelCode))
                 {
-                    ReadRegistryKey(_SoftwarePass + MPRD_INFO_USE_PASS, INSTALL_INFO_MODELCODE, null, ref _instrallationInfo.ModelCode, true);
+                    string strModelCode = string.Empty;
+                    ReadRegistryKey(_SoftwarePass + MPRD_INFO_USE_PASS, INSTALL_INFO_MODELCODE, null, ref strModelCode, true);
+                    _instrallationInfo.ModelCode = Convert.ToString(int.Parse(strModelCode), 16).PadLeft(4, '0');
                 }
                 iModelCode = int.Parse(_instrallationInfo.ModelCode, System.Globalization.NumberStyles.HexNumber);
             }

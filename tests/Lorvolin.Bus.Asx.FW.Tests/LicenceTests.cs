@@ -168,12 +168,33 @@ namespace Lorvolin.Bus.Asx.FW.Tests
             Assert.True(licence.GetRegistedFunctionFromRegistKeyInfoOption((int)LicenceKeyManage.OptionFunction.MultiPicture, ref count));
             Assert.Equal(1, count);
 
-            int recorders = 0, cameras = 0, encoders = 0, mics = 0;
-            Assert.True(licence.GetOptionInfoCountFromRegistKeyInfoOptionList(ref recorders, ref cameras, ref encoders, ref mics));
-            Assert.Equal(new[] { 100, 256, 64, 256 }, new[] { recorders, cameras, encoders, mics });
-            recorders = 10000;
-            licence.GetOptionInfoCountFromRegistKeyInfoOptionList(ref recorders, ref cameras, ref encoders, ref mics);
-            Assert.Equal(500, recorders);
+        }
+
+        [Fact]
+        public void CapacityThroughInstanceReadsTheInstalledModel()
+        {
+            LicenceServerHost.Start();
+            LicenceKeyManage licence = LicenceKeyManage.Instance;
+            InstallationInfo saved = licence.InstallationInfo;
+            try
+            {
+                // The served manager has no model yet; the capacity call reads the registry's decimal ProductCode.
+                licence.InstallationInfo = new InstallationInfo();
+                int recorders = 0, cameras = 0, encoders = 0, mics = 0;
+                Assert.True(licence.GetOptionInfoCountFromRegistKeyInfoOptionList(ref recorders, ref cameras, ref encoders, ref mics));
+                Assert.Equal(new[] { 100, 256, 64, 256 }, new[] { recorders, cameras, encoders, mics });
+                Assert.Equal("0231", licence.InstallationInfo.ModelCode);
+                recorders = 10000;
+                licence.GetOptionInfoCountFromRegistKeyInfoOptionList(ref recorders, ref cameras, ref encoders, ref mics);
+                Assert.Equal(500, recorders);
+                var type = LicenceKeyManage.CombinationType.ERR;
+                licence.CheckRegistKeyCombination(null, null, (int)SoftModelCode.ASM300_JP, 0, ref type);
+                Assert.Equal(LicenceKeyManage.CombinationType.OK, type);
+            }
+            finally
+            {
+                licence.InstallationInfo = saved;
+            }
         }
 
         [Fact]

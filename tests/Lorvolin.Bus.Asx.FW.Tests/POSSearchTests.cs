@@ -1,3 +1,4 @@
+using System.IO;
 using Lorvolin.Bus.Asx.FW.POSTransaction;
 using Xunit;
 
@@ -24,9 +25,23 @@ namespace Lorvolin.Bus.Asx.FW.Tests
         [Fact]
         public void LineupSkipsDisabledOutOfRangeAndRepeatedOrders()
         {
-            var lineup = SearchConditionLineupManager.Instance.GetLineupInfo("en");
-            Assert.Equal(new[] { 1, 2, 4 }, lineup.Keys);
-            Assert.Equal(new[] { 2, 1, 6 }, lineup.Values);
+            Assert.Equal(new[] { 1, 2, 3 }, SearchConditionLineupManager.Instance.GetLineupInfo("en").Values);
+            string file = Path.Combine(Path.Combine(SearchConditionLineupManager.GetAssemblyPath(), "aplxml"), "POS_SearchConditionLineup.xml");
+            string shipped = File.ReadAllText(file);
+            try
+            {
+                File.WriteAllText(file, "<SearchConditionLineup><SearchCondition MainItem=\"1\" ListOfOrder=\"2\" Enable=\"1\" />"
+                    + "<SearchCondition MainItem=\"2\" ListOfOrder=\"1\" Enable=\"1\" /><SearchCondition MainItem=\"3\" ListOfOrder=\"3\" Enable=\"0\" />"
+                    + "<SearchCondition MainItem=\"4\" ListOfOrder=\"2\" Enable=\"1\" /><SearchCondition MainItem=\"5\" ListOfOrder=\"1025\" Enable=\"1\" />"
+                    + "<SearchCondition MainItem=\"6\" ListOfOrder=\"4\" Enable=\"1\" /></SearchConditionLineup>");
+                var lineup = SearchConditionLineupManager.Instance.GetLineupInfo("en");
+                Assert.Equal(new[] { 1, 2, 4 }, lineup.Keys);
+                Assert.Equal(new[] { 2, 1, 6 }, lineup.Values);
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+            }
         }
     }
 }
