@@ -12,10 +12,11 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// </summary>
         /// <param name="assemblyFilePath">アセンブリファイルのパス</param>
         /// <param name="className">クラスの完全名</param>
+        /// <param name="args">コンストラクタの引数</param>
         /// <returns>生成したインスタンス（クラスがない場合はnull）</returns>
-        public static object FromName(string assemblyFilePath, string className)
+        public static object FromName(string assemblyFilePath, string className, params object[] args)
         {
-            return Assembly.LoadFrom(assemblyFilePath).CreateInstance(className);
+            return Assembly.LoadFrom(assemblyFilePath).CreateInstance(className, false, BindingFlags.Default, null, args, null, null);
         }
     }
 }

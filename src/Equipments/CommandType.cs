@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Xml;
 using Lorvolin.Bus.Asx.FW.Common;
 
@@ -22,8 +21,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// <summary>機器に対するコマンドを生成する（コマンドのコンストラクタに機器を渡す）</summary>
         public ICommand NewCommand(IEquipment equipment)
         {
-            return (ICommand)Assembly.LoadFrom(ConstantManager.GetAssemblyPath() + @"\" + _assembly)
-                .CreateInstance(_class, false, BindingFlags.Default, null, new object[] { equipment }, null, null);
+            return (ICommand)InstanceCreator.FromName(ConstantManager.GetAssemblyPath() + @"\" + _assembly, _class, equipment);
         }
 
         /// <summary>機器種別ごとのコマンドを生成する</summary>
