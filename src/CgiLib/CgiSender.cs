@@ -60,14 +60,16 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
         /// </summary>
         public int GetRetryFrequency(string id)
         {
-            return Int32.Parse(_cgiDataDictionary[id].RetryFrequencyValue);
+            string value = _cgiDataDictionary[id].RetryFrequencyValue;
+            return value.Length != 0 ? Int32.Parse(value) : 2;
         }
         /// <summary>
         /// リトライ間隔を取得します。
         /// </summary>
         public int GetRetryWaitingTime(string id)
         {
-            return Int32.Parse(_cgiDataDictionary[id].RetryWaitingTimeValue);
+            string value = _cgiDataDictionary[id].RetryWaitingTimeValue;
+            return value.Length != 0 ? Int32.Parse(value) : 3000;
         }
         /// <summary>
         /// CgiLibの定義情報を読み込みます。

@@ -316,6 +316,10 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
             Mutex mutex = null;
             try
             {
+                if (Mutex.TryOpenExisting(MUTEX_NAME, out mutex))
+                {
+                    mutex.WaitOne();
+                }
                 SharedMemoryManager.AddMemoryMapHashtable(MMF_NAME, host, as60err);
                 return;
             }
@@ -329,6 +333,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                 if (mutex != null)
                 {
                     mutex.ReleaseMutex();
+                    mutex.Dispose();
                 }
             }
         }
@@ -371,6 +376,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                 if (mutex != null)
                 {
                     mutex.ReleaseMutex();
+                    mutex.Dispose();
                 }
             }
         }

@@ -281,9 +281,15 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         public void Send( string cgiSentence, int timeout, int retryFrequency, int retryWaitingTime, int readWriteTimeout, out System.Net.HttpStatusCode statusCode, out string cgiRetSentence, out byte[] httpBody, out bool authenticationErr )
         {
             this.readWriteTimeout = readWriteTimeout;
-            Send( cgiSentence, timeout, retryFrequency, retryWaitingTime, out statusCode, out cgiRetSentence, out authenticationErr );
-            httpBody = this._httpBody;
-            this.readWriteTimeout = -1;
+            try
+            {
+                Send( cgiSentence, timeout, retryFrequency, retryWaitingTime, out statusCode, out cgiRetSentence, out authenticationErr );
+                httpBody = this._httpBody;
+            }
+            finally
+            {
+                this.readWriteTimeout = -1;
+            }
         }
         /// <summary>
         /// シーラブルカメラに対して、CGIを送信し、応答を受け取る送受信処理を行います。
@@ -497,7 +503,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                                 req.Credentials = cc;
                             }
 
-                            ServicePointManager.ServerCertificateValidationCallback = OnRemoteCertificateValidationCallback;
+                            req.ServerCertificateValidationCallback = OnRemoteCertificateValidationCallback;
 
                             //タイムアウト値追加
                             req.Timeout = _timeout;
@@ -586,6 +592,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                                         }
 
                                         _statusCode = resp1.StatusCode;
+                                        resp1.Close();
                                         APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() Http StatusCode:" + _statusCode.ToString());
                                         if (_notRetryAtStatusNG)
                                         {

@@ -152,6 +152,10 @@ namespace Lorvolin.Bus.Asx.FW.Tests
             var basic = new HttpConnection("127.0.0.1", _camera.Port, null, 0, false, "admin", SecureStringConverter.Encode("Passw0rd"), false, HttpConnection.AuthenticationType.Basic);
             Assert.Equal(HttpStatusCode.Unauthorized, Send(basic, "/cgi-bin/getinfo", out response, out authErr));
             Assert.True(authErr);
+            // Once the camera speaks Basic, the same connection reports no mismatch.
+            _camera.Scheme = "Basic";
+            Assert.Equal(HttpStatusCode.OK, Send(basic, "/cgi-bin/getinfo", out response, out authErr));
+            Assert.False(authErr);
         }
 
         [Fact]
@@ -229,6 +233,8 @@ namespace Lorvolin.Bus.Asx.FW.Tests
                 var https = new HttpConnection("127.0.0.1", port, true, HttpConnection.AuthenticationType.Digest);
                 Assert.Equal(HttpStatusCode.OK, Send(https, "/cgi-bin/getinfo", out response, out authErr));
                 Assert.Equal("secure", response);
+                // The camera's certificate rule is the request's own, not the whole process's.
+                Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
                 var cal = new HttpConnection("127.0.0.1", port, null, 0, false, null, null, true, true, SecureStringConverter.Encode("key"), HttpConnection.AuthenticationType.Digest);
                 Assert.Throws<WebException>(() => Send(cal, "/cgi-bin/getinfo", out response, out authErr));
             }
@@ -288,6 +294,25 @@ namespace Lorvolin.Bus.Asx.FW.Tests
             Assert.Equal("http://127.0.0.1:80/cgi-bin/x?a=1", security.GetParamUri("http://127.0.0.1:80/cgi-bin/x?a=1"));
             Assert.Equal("http://127.0.0.1/cgi-bin/x?a=1", security.GetUri("http://127.0.0.1/cgi-bin/x?a=1").ToString());
             Assert.Equal("plain", security.DecodResponse(Encoding.UTF8.GetBytes("\uFEFFplain"), "127.0.0.1", Encoding.UTF8));
+        }
+
+        [Fact]
+        public void RegisteringAHostWaitsForTheTableMutex()
+        {
+            var security = new HsSecurity { CryptMode = "0" };
+            System.Threading.Tasks.Task adding;
+            _mutex.WaitOne();
+            try
+            {
+                adding = System.Threading.Tasks.Task.Run(() => security.UidCtl(new Uri("http://waiting.invalid/"), "AS60_ERR=\"98\""));
+                Assert.False(adding.Wait(300));
+            }
+            finally
+            {
+                _mutex.ReleaseMutex();
+            }
+            Assert.True(adding.Wait(5000));
+            Assert.True(new HsSecurity().IsEnCrypt("waiting.invalid"));
         }
 
         [Fact]
