@@ -716,7 +716,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             rate rate = this._CameraSettingRate.ratelist.rate.Where(prm => prm.value == value).DefaultIfEmpty(null).First();
             if (rate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "value=" + value.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "value=" + value.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 return null;
             }
 
@@ -730,6 +730,12 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>true:対応／false:非対応</returns>
         public bool CheckH265Function(string model)
         {
+            if (this._CameraSetting == null)
+            {
+                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                return false;
+            }
+
             camsetting targetsetting = null;
 
             //全てのカテゴリを対象
@@ -1373,6 +1379,11 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             int streamCount = 1;
             bool searchEnd = false;
+            if (this._CameraSetting == null)
+            {
+                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                return streamCount;
+            }
 
             //全てのカテゴリを対象
             foreach (var cat in this._CameraSetting.categorylist.category)
@@ -1679,6 +1690,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                         //カメラモデル取得
                         if (SearchModelContains(setting.modellist.model, model))
                         {
+                            targetcategory = cat;
                             targetsetting = setting;
                             break;
                         }

@@ -342,10 +342,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
                     while (rd.EndOfStream == false)
                     {
                         string[] values = rd.ReadLine().Split(',');
-                        if (values.Length == 4)
+                        if (values.Length == 4 && Int32.TryParse(values[1], out cameraCh))
                         {
                             cameraEquipmentUrl = values[0];
-                            cameraCh = Int32.Parse(values[1]);
                             if (cameraCh == 0)
                             {
                                 //1始まりとする

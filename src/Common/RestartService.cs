@@ -11,36 +11,18 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             try
             {
-                ServiceController s = new ServiceController("AutoDeleter");
-                if (s.Status != ServiceControllerStatus.Running && s.Status != ServiceControllerStatus.StartPending)
+                using (ServiceController s = new ServiceController("AutoDeleter"))
                 {
-                    s.Start();
-                }
-                int i = 0;
-                Boolean f = false;
-                while (s.Status != ServiceControllerStatus.Running)
-                {
-                    Thread.Sleep(10);
-                    s.Refresh();
-                    i++;
-                    if (i == 1000)
+                    if (s.Status != ServiceControllerStatus.Running && s.Status != ServiceControllerStatus.StartPending)
                     {
-                        f = true;
-                        break;
+                        s.Start();
                     }
-                }
-                if (!f)
-                {
-                    ServiceController AR = new ServiceController("LorvolinAlarmReceiver");
-                    if (AR.Status != ServiceControllerStatus.Running && AR.Status != ServiceControllerStatus.StartPending)
-                    {
-                        AR.Start();
-                    }
-                    i = 0;
-                    while (AR.Status != ServiceControllerStatus.Running)
+                    int i = 0;
+                    Boolean f = false;
+                    while (s.Status != ServiceControllerStatus.Running)
                     {
                         Thread.Sleep(10);
-                        AR.Refresh();
+                        s.Refresh();
                         i++;
                         if (i == 1000)
                         {
@@ -48,8 +30,30 @@ namespace Lorvolin.Bus.Asx.FW.Common
                             break;
                         }
                     }
+                    if (!f)
+                    {
+                        using (ServiceController AR = new ServiceController("LorvolinAlarmReceiver"))
+                        {
+                            if (AR.Status != ServiceControllerStatus.Running && AR.Status != ServiceControllerStatus.StartPending)
+                            {
+                                AR.Start();
+                            }
+                            i = 0;
+                            while (AR.Status != ServiceControllerStatus.Running)
+                            {
+                                Thread.Sleep(10);
+                                AR.Refresh();
+                                i++;
+                                if (i == 1000)
+                                {
+                                    f = true;
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                    return f;
                 }
-                return f;
             }
             catch (Exception)
             {

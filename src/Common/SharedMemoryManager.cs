@@ -175,22 +175,22 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public static void ClearMemoryMapHashtable(SharedMemoryName mapName)
         {
             //「OpenExisting」メソッドでMMAPを取得
-            var viewStream =
-                MemoryMappedFile.OpenExisting(mapName.DisplayName())
-                .CreateViewStream();
-
-            viewStream.Position = 0;
-            for (int i = 0; i < viewStream.Capacity; i++)
+            using (var mmf = MemoryMappedFile.OpenExisting(mapName.DisplayName()))
+            using (var viewStream = mmf.CreateViewStream())
             {
-                if (viewStream.ReadByte() != 0)
-                    return;
+                viewStream.Position = 0;
+                for (int i = 0; i < viewStream.Capacity; i++)
+                {
+                    if (viewStream.ReadByte() != 0)
+                        return;
+                }
+                //最初から0なら初期化
+                viewStream.Position = 0;
+                BinaryFormatter serializer = new BinaryFormatter();
+                Hashtable table = new Hashtable();
+                //シリアル化して格納する
+                serializer.Serialize(viewStream, table);
             }
-            //最初から0なら初期化
-            viewStream.Position = 0;
-            BinaryFormatter serializer = new BinaryFormatter();
-            Hashtable table = new Hashtable();
-            //シリアル化して格納する
-            serializer.Serialize(viewStream, table);
         }
 
         //----------------------------------------------
@@ -200,10 +200,12 @@ namespace Lorvolin.Bus.Asx.FW.Common
         //----------------------------------------------
         public static void AddMemoryMapHashtable(SharedMemoryName mapName, string key, string value)
         {
+            MemoryMappedFile mmf = null;
             MemoryMappedViewStream viewStream = null;
             try
             {
-                viewStream = MemoryMappedFile.OpenExisting(mapName.DisplayName(), MemoryMappedFileRights.FullControl).CreateViewStream();
+                mmf = MemoryMappedFile.OpenExisting(mapName.DisplayName(), MemoryMappedFileRights.FullControl);
+                viewStream = mmf.CreateViewStream();
                 BinaryFormatter serializer = new BinaryFormatter();
                 serializer.Binder = new HashtableBinder();
                 //既に存在するHashTableを取り出し
@@ -212,14 +214,15 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 if (!(table.Contains(key)))
                 {
                     table.Add(key, value);
+                    //シリアル化してから格納する（領域に収まらなければ書き込む前に例外となり、既存の内容は残る）
+                    MemoryStream serialized = new MemoryStream();
+                    serializer.Serialize(serialized, table);
                     //ストリームを先頭へ戻す
                     viewStream.Position = 0;
-                    //メモリ領域の初期化（viewStream.Flush();では0詰めできない）
-                    for (int i = 0; i < viewStream.Capacity; i++)
+                    viewStream.Write(serialized.GetBuffer(), 0, (int)serialized.Length);
+                    //残りのメモリ領域の初期化（viewStream.Flush();では0詰めできない）
+                    for (long i = viewStream.Position; i < viewStream.Capacity; i++)
                         viewStream.WriteByte(0);
-                    viewStream.Position = 0;
-                    //シリアル化して格納する
-                    serializer.Serialize(viewStream, table);
                 }
             }
             finally
@@ -227,6 +230,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 if (viewStream != null)
                 {
                     viewStream.Close();
+                }
+                if (mmf != null)
+                {
+                    mmf.Dispose();
                 }
             }
         }
@@ -238,12 +245,13 @@ namespace Lorvolin.Bus.Asx.FW.Common
         //----------------------------------------------
         public static bool MemoryMapHashtableContains(SharedMemoryName mapName, string key)
         {
+            MemoryMappedFile mmf = null;
             MemoryMappedViewStream viewStream = null;
             try
             {
                 //「OpenExisting」メソッドでMMAPを取得
-                viewStream = MemoryMappedFile.OpenExisting(mapName.DisplayName(), MemoryMappedFileRights.FullControl)
-                    .CreateViewStream();
+                mmf = MemoryMappedFile.OpenExisting(mapName.DisplayName(), MemoryMappedFileRights.FullControl);
+                viewStream = mmf.CreateViewStream();
 
                 BinaryFormatter serializer = new BinaryFormatter();
                 serializer.Binder = new HashtableBinder();
@@ -258,6 +266,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 if (viewStream != null)
                 {
                     viewStream.Close();
+                }
+                if (mmf != null)
+                {
+                    mmf.Dispose();
                 }
             }
         }

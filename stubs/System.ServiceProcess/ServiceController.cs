@@ -16,7 +16,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static readonly Dictionary<string, ServiceControllerStatus> _services = new Dictionary<string, ServiceControllerStatus>();
         private readonly string _serviceName;
@@ -47,6 +47,10 @@ namespace System.ServiceProcess
         }
 
         public void Refresh()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

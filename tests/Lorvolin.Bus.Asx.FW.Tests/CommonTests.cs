@@ -59,6 +59,9 @@ namespace Lorvolin.Bus.Asx.FW.Tests
                 SharedMemoryManager.ClearMemoryMapHashtable(SharedMemoryName.AXA_DragDrop);
                 Assert.True(SharedMemoryManager.MemoryMapHashtableContains(SharedMemoryName.AXA_DragDrop, "127.0.0.1"));
                 Assert.False(SharedMemoryManager.MemoryMapHashtableContains(SharedMemoryName.AXA_DragDrop, "127.0.0.2"));
+                // A table too large for the region is refused and the stored keys stay.
+                Assert.ThrowsAny<Exception>(() => SharedMemoryManager.AddMemoryMapHashtable(SharedMemoryName.AXA_DragDrop, "127.0.0.2", new string('x', 8000)));
+                Assert.True(SharedMemoryManager.MemoryMapHashtableContains(SharedMemoryName.AXA_DragDrop, "127.0.0.1"));
             }
         }
     }
