@@ -110,6 +110,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 			catch (Exception ex)
 			{
 				APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandListener.CheckUsableListenePort() Error ポート番号重複可能性あり ★ex=" + ex.ToString());
+				httpListener.Close();
 				return(false);
 			}		
 			
@@ -165,7 +166,15 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                                                                                  httpCommandAnalyzer.JudgeScreenType
 				                                                                                 );
 
-							HttpCommandArrval(this, httpCommandEventArgs);
+							try
+							{
+								HttpCommandArrval(this, httpCommandEventArgs);
+							}
+							catch (Exception ex)
+							{
+								// 通知先の例外で待ち受けを止めず、応答も返す
+								APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandListener.DoListener() HttpCommandArrval Exception = " + ex.ToString());
+							}
 						}
 					}
 
@@ -185,6 +194,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                     catch (Exception ex)
 					{
 						APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandListener.DoListener() Exception = " + ex.ToString());
+						httpListenerResponse.Abort();
 					}
                 }
                 // 応答終了
@@ -215,6 +225,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 				{
 					components.Dispose();
 				}
+				_httpListener.Close();
 			}
 			base.Dispose( disposing );
 		}

@@ -165,6 +165,15 @@ namespace Lorvolin.Bus.Asx.FW.Tests
         }
 
         [Fact]
+        public void FailingSubscriberStillGetsAnAnswerAndTheListenerGoesOn()
+        {
+            bool fail = true;
+            _listener.HttpCommandArrval += (sender, e) => { if (fail) { fail = false; throw new InvalidOperationException(); } };
+            Assert.Equal(HttpStatusCode.OK, Status("/cgi-bin/appctl?cmd=stop"));
+            Assert.Equal(HttpCommandType.ApplicationStop, Send("/cgi-bin/appctl?cmd=stop").CommandType);
+        }
+
+        [Fact]
         public void PortInUseIsReported()
         {
             Assert.False(_listener.CheckUsableListenePort(_port));
