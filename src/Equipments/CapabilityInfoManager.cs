@@ -408,9 +408,10 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                     XmlSerializer serializer = new XmlSerializer(typeof(CapabilityInfoItem[]));
 
                     // XMLファイル書き込み処理
-                    FileStream fsWrite = new FileStream(fileName, FileMode.Create);
-                    serializer.Serialize(fsWrite, serializeItem);
-                    fsWrite.Close();
+                    using (FileStream fsWrite = new FileStream(fileName, FileMode.Create))
+                    {
+                        serializer.Serialize(fsWrite, serializeItem);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -606,7 +607,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             string tmpName = dispCatalogName;
             foreach (string excude in _excludeChars)
             {
-                tmpName = tmpName.TrimStart(excude.ToCharArray());
+                tmpName = tmpName.StartsWith(excude) ? tmpName.Substring(excude.Length) : tmpName;
             }
 
             string acName = MakeKey(tmpName, null);
@@ -619,7 +620,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 temp = key;
                 foreach (string excude in _excludeChars)
                 {
-                    temp = temp.TrimStart(excude.ToCharArray());
+                    temp = temp.StartsWith(excude) ? temp.Substring(excude.Length) : temp;
                 }
 
                 // 一致文字列部分を取り出し、一致文字列部分がAC号機の場合
@@ -646,7 +647,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 temp = key;
                 foreach (string excude in _excludeChars)
                 {
-                    temp = temp.TrimStart(excude.ToCharArray());
+                    temp = temp.StartsWith(excude) ? temp.Substring(excude.Length) : temp;
                 }
 
                 // 一致文字列部分を取り出し、一致文字列部分がAC号機の場合
@@ -950,7 +951,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             foreach (string s in strAry) {
 
                 // 区切り文字を＝として、配列に格納する
-                string[] keyValue = s.Split(separator2, StringSplitOptions.RemoveEmptyEntries);
+                string[] keyValue = s.Split(separator2, 2, StringSplitOptions.RemoveEmptyEntries);
 
                 // ループ内で扱うインデックスを宣言する。
                 int i = 0;
@@ -1218,14 +1219,14 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             {
                 APLog.Print("FW", APLog.LogLevel.Debug, "CapabilityInfoManager.JoinFile() ★ex=" + ex.ToString());
 
-                if (tempPath != null)
-                {
-                    File.Delete(tempPath);
-                }
-
                 if (outFs != null)
                 {
                     outFs.Dispose();
+                }
+
+                if (tempPath != null)
+                {
+                    File.Delete(tempPath);
                 }
 
                 if (xmlFs != null)
@@ -1395,6 +1396,9 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 if (bakFs != null)
                 {
                     bakFs.Dispose();
+                    // 分離しなかった場合は一時ファイルを残さない
+                    File.Delete(tempBakPath);
+                    File.Delete(tempXmlPath);
                 }
             }
                 
@@ -1536,6 +1540,10 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 if (bakFs != null)
                 {
                     bakFs.Dispose();
+                    // 分離しなかった場合は一時ファイルを残さない
+                    File.Delete(tempBakPath);
+                    File.Delete(tempBakPath2);
+                    File.Delete(tempXmlPath);
                 }
             }
 
@@ -1621,8 +1629,11 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                         }
                     }
 
-                    // Capability情報を更新
-                    Update();
+                    // Capability情報を更新（失敗した場合はファイルを残す）
+                    if (Update() == false)
+                    {
+                        return false;
+                    }
 
                     // ファイル削除
                     File.Delete(path);

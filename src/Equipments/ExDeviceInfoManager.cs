@@ -29,7 +29,13 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             {
                 if (_instance == null)
                 {
-                    _instance = new ExDeviceInfoManager();
+                    lock (_syncRoot)
+                    {
+                        if (_instance == null)
+                        {
+                            _instance = new ExDeviceInfoManager();
+                        }
+                    }
                 }
                 return _instance;
             }

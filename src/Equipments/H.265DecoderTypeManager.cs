@@ -82,7 +82,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             for (int i = 0; i < node.Count; i++)
             {
                 string name = ((XmlElement)(node.Item(i))).GetAttribute("name");
-                _H265DecodeTypeTable.Add(name, null);
+                _H265DecodeTypeTable[name] = null;
             }
         }
 
