@@ -1379,6 +1379,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             int streamCount = 1;
             bool searchEnd = false;
+
             if (this._CameraSetting == null)
             {
                 APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
