@@ -133,7 +133,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             if (!_cgiDataDictionary.ContainsKey(id)) {
                 throw new ArgumentException("存在しないID:" + id + "が指定されています。");
             }
-            CgiData cgiData = (CgiData)_cgiDataDictionary[id];
+            CgiData cgiData = _cgiDataDictionary[id];
 
 			string url = cgiData.Url;
 
@@ -149,9 +149,9 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             int retryFrequency = 2;
             int retryWaitingTime = 3000;
             bool notRetryAtStatusNG = false;
-            bool is_thread = false;
+            bool isThread = false;
             
-            if (!string.IsNullOrEmpty(tmpThreadActionMode)) { is_thread = true; }
+            if (!string.IsNullOrEmpty(tmpThreadActionMode)) { isThread = true; }
             
             if (tmpTimeOutValue.Length != 0) {
                 timeOut = (int)(int.Parse(tmpTimeOutValue) * magnification);
@@ -179,7 +179,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             }
 
             httpConnection.CryptMode = cgiData.CryptMode;
-            httpConnection.Send(urlArgument, timeOut, retryFrequency, retryWaitingTime, notRetryAtStatusNG, out statusCode, out response, is_thread, out isComErr);
+            httpConnection.Send(urlArgument, timeOut, retryFrequency, retryWaitingTime, notRetryAtStatusNG, out statusCode, out response, isThread, out isComErr);
             
             AnalyzerData analyzerData = cgiData.AnalyzerData;
             if (analyzerData != null)
@@ -366,7 +366,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             {
                 throw new ArgumentException("存在しないID:" + id + "が指定されています。");
             }
-            CgiData cgiData = (CgiData)_cgiDataDictionary[id];
+            CgiData cgiData = _cgiDataDictionary[id];
 
             string url = cgiData.Url;
 
@@ -407,16 +407,16 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
 
             httpConnection.CryptMode = cgiData.CryptMode;
 
-            byte[] _data = new byte[0];
+            byte[] data;
 
-            httpConnection.Send(urlArgument, timeOut, retryFrequency, retryWaitingTime, readWriteTimeout, out statusCode, out response, out _data, out isComErr );
+            httpConnection.Send(urlArgument, timeOut, retryFrequency, retryWaitingTime, readWriteTimeout, out statusCode, out response, out data, out isComErr );
            
             AnalyzerData analyzerData = cgiData.AnalyzerData;
             if (analyzerData != null)
             {
                 string assembly = analyzerData.Assembly;
                 string className = analyzerData.ClassName;
-                return ((ICgiDlRetAnalyzer)InstanceCreator.FromName(ConstantManager.GetAssemblyPath() + "\\" + assembly, className)).Analyze(response, _data, statusCode, isComErr);
+                return ((ICgiDlRetAnalyzer)InstanceCreator.FromName(ConstantManager.GetAssemblyPath() + "\\" + assembly, className)).Analyze(response, data, statusCode, isComErr);
             }
 
             return null;
@@ -480,7 +480,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             private string _threadActionModeValue;
             private Collection<ParamData> _paramDataCollection = new Collection<ParamData>();
             private AnalyzerData _analyzerData;
-            private string _crypt_mode = "";
+            private string _cryptMode = "";
             
             public CgiData(XmlElement elemCgi)
             {
@@ -491,7 +491,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
                 _retryWaitingTimeValue = elemCgi.GetAttribute("retry_waiting_time");
                 _notRetryAtStatusNGValue = elemCgi.GetAttribute("not_retry_at_status_ng");
                 _threadActionModeValue = elemCgi.GetAttribute("thread_action_mode");
-                _crypt_mode = elemCgi.GetAttribute("crypt_mode");
+                _cryptMode = elemCgi.GetAttribute("crypt_mode");
 
                 XmlNodeList paramList = elemCgi.GetElementsByTagName("param");
 
@@ -571,7 +571,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib {
             {
                 get
                 {
-                    return _crypt_mode;
+                    return _cryptMode;
                 }
             }
         }

@@ -55,10 +55,10 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         public const string MUTEX_NAME = "MUTEXD9A0C118099C4586B891F1359C3699C1";
 
         /// <summary> 現在の暗号化ありかどうか </summary>
-        private bool _current_encrypt;
+        private bool _currentEncrypt;
 
         /// <summary> SharedMemoryManagerインスタンス </summary>
-        private SharedMemoryManager _sharedMemoryManager = default (SharedMemoryManager);
+        private SharedMemoryManager _sharedMemoryManager;
         #endregion
 
         #region プロパティ
@@ -77,8 +77,8 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         /// <summary> 暗号化モード(0=binary,1=login,2=status) </summary>
         public string CryptMode
         {
-            get { return _crypt_mode; }
-            set { _crypt_mode = value; }
+            get { return _cryptMode; }
+            set { _cryptMode = value; }
         }
         #endregion
 
@@ -87,7 +87,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         private string _as60err = AS60_ERR_99;
 
         /// <summary> 暗号化モード(0=binary,1=login,2=status) </summary>
-        private string _crypt_mode = "";
+        private string _cryptMode = "";
         #endregion
 
         #region コンストラクタ
@@ -120,18 +120,18 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
 
         #region メソッド
         /// <summary>
-        /// ReumstURIに各認証等の文字列を付加する。
+        /// RequestURIに各認証等の文字列を付加する。
         /// </summary>
         /// <param name="strUri">URI文字列</param>
         /// <returns>生成したURI</returns>
         public Uri GetUri(string strUri)
         {
-            _current_encrypt = false;
+            _currentEncrypt = false;
 
             //！これを生成してから、IsEncrypt（暗号化対象判定）
             Uri nowUri = new Uri(strUri);
 
-            if (this.IsEnCrypt(nowUri.Host) || (_crypt_mode == CRYPT_MODE_LOGIN && AS60_ERR_98 == _as60err))
+            if (this.IsEnCrypt(nowUri.Host) || (_cryptMode == CRYPT_MODE_LOGIN && AS60_ERR_98 == _as60err))
             {
                 string param = nowUri.Query.TrimStart('?');
                 param = TripleDESCrypt.Encode(param);
@@ -139,7 +139,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                 //URI加工、URI文字列をPasingしたら元に戻まるので、新規に生成する。
                 nowUri = new Uri(nowUri.Scheme + "://" + nowUri.Host + ":" + nowUri.Port.ToString() + nowUri.AbsolutePath + nowUri.Fragment + ASPECIAL + param);
 
-                _current_encrypt = true;
+                _currentEncrypt = true;
 
 
                 APLog.Print("HsSecurity", APLog.LogLevel.Debug, "GetUri 暗号化有");
@@ -149,7 +149,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         }
 
         /// <summary>
-        /// ReumstURIに各認証等の文字列を付加する。
+        /// RequestURIに各認証等の文字列を付加する。
         /// </summary>
         /// <param name="strUri">URI文字列</param>
         /// <returns>生成したURI</returns>
@@ -187,7 +187,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                 return "";
             }
 
-            if (CRYPT_MODE_HTTP_DL == _crypt_mode)
+            if (CRYPT_MODE_HTTP_DL == _cryptMode)
             {
                 if (aryResBody.Length >= 7 &&
                     aryResBody[0] == 0x45 &&
@@ -226,7 +226,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                 return codePage.GetString(aryResBody, start, aryResBody.Length - start);
             }
 
-            if (_current_encrypt)
+            if (_currentEncrypt)
             {
                 APLog.Print("HsSecurity", APLog.LogLevel.Debug, "DecodResponse 復号化有");
                 return TripleDESCrypt.Decode(aryResBody);
@@ -245,7 +245,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         public void UidCtl(Uri prefix, string sResBody)
         {
             // binary用の場合は認証エラー（98）の際にuidを追加
-            if (_crypt_mode == CRYPT_MODE_START)
+            if (_cryptMode == CRYPT_MODE_START)
             {
 
                 //エラー判定
@@ -345,11 +345,11 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         /// <returns>暗号化対象:true,暗号化非対象:false</returns>
         public bool IsEnCrypt(string host)
         {
-            if (CRYPT_MODE_START == _crypt_mode)
+            if (CRYPT_MODE_START == _cryptMode)
             {
                 return false;
             }
-            if (CRYPT_MODE_STATUS == _crypt_mode)
+            if (CRYPT_MODE_STATUS == _cryptMode)
             {
                 return false;
             }

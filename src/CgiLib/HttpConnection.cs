@@ -38,8 +38,8 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         private bool _ssl;
         private bool _cal;
         private SecureString _decKey;
-        private string _crypt_mode = "";
-        private string _as60_err = "\"99\"";
+        private string _cryptMode = "";
+        private string _as60Err = HsSecurity.AS60_ERR_99;
 
         // <summary>
         // CA証明書発行者
@@ -50,7 +50,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         private HttpStatusCode _statusCode = HttpStatusCode.InternalServerError;
         private string _cgiRetSentence = string.Empty;
         private bool _isErr;
-        private Exception _exeption;
+        private Exception _exception;
         private string _cgiSentence = string.Empty;
         private int _timeout = 3000;
         private int _retryFrequency;
@@ -59,7 +59,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         private bool _threadActionMode;
         private HsSecurity _security;
         private Uri _orgUri;
-        private int readWriteTimeout = -1;
+        private int _readWriteTimeout = -1;
         private bool _notRetryAtStatusNG = false;
         #endregion
 
@@ -139,9 +139,9 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         public string CryptMode
         {
             get 
-            { return _crypt_mode; }
+            { return _cryptMode; }
             set 
-            { _crypt_mode = value; }
+            { _cryptMode = value; }
         }
 
         public bool SSL
@@ -280,7 +280,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
         /// <param name="authenticationErr">Authenticationの方式が一致しないときに<c>true</c>が格納される</param>
         public void Send( string cgiSentence, int timeout, int retryFrequency, int retryWaitingTime, int readWriteTimeout, out System.Net.HttpStatusCode statusCode, out string cgiRetSentence, out byte[] httpBody, out bool authenticationErr )
         {
-            this.readWriteTimeout = readWriteTimeout;
+            this._readWriteTimeout = readWriteTimeout;
             try
             {
                 Send( cgiSentence, timeout, retryFrequency, retryWaitingTime, out statusCode, out cgiRetSentence, out authenticationErr );
@@ -288,7 +288,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
             }
             finally
             {
-                this.readWriteTimeout = -1;
+                this._readWriteTimeout = -1;
             }
         }
         /// <summary>
@@ -346,7 +346,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
             HsSecurity hsSecurity = new HsSecurity();
 
             hsSecurity.CryptMode = CryptMode;
-            hsSecurity.AS60ERR = this._as60_err;
+            hsSecurity.AS60ERR = this._as60Err;
 
             Uri dstUri = null;
             Uri orgUri = null;
@@ -383,15 +383,15 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
             cgiRetSentence = this._cgiRetSentence;
             if (this._isErr)
             {
-                if (_exeption.GetType() != typeof(WebException))
+                if (_exception.GetType() != typeof(WebException))
                 {
-                    APLog.Print("HttpConnection", APLog.LogLevel.Debug, "Send() ★NotWebException ex=" + _exeption.ToString());
-                    throw new WebException("" + _exeption.Message, _exeption, WebExceptionStatus.Timeout, null);
+                    APLog.Print("HttpConnection", APLog.LogLevel.Debug, "Send() ★NotWebException ex=" + _exception.ToString());
+                    throw new WebException(_exception.Message, _exception, WebExceptionStatus.Timeout, null);
                 }
                 else
                 {
-                    APLog.Print("HttpConnection", APLog.LogLevel.Debug, "Send() ★WebException ex=" + _exeption.ToString());
-                    throw _exeption;
+                    APLog.Print("HttpConnection", APLog.LogLevel.Debug, "Send() ★WebException ex=" + _exception.ToString());
+                    throw _exception;
                 }
             }
         }
@@ -469,7 +469,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                 _statusCode = HttpStatusCode.InternalServerError;
                 _cgiRetSentence = string.Empty;
                 _isErr = false;
-                _exeption = null;
+                _exception = null;
                 _authenticationErr = false;
                 _httpBody = null;
 
@@ -511,9 +511,9 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                             //プロキシを指定
                             req.Proxy = _proxy;
 
-                            if (0 < readWriteTimeout)
+                            if (0 < _readWriteTimeout)
                             {
-                                req.ReadWriteTimeout = readWriteTimeout;
+                                req.ReadWriteTimeout = _readWriteTimeout;
                             }
 
                             HttpWebResponse resp = null;
@@ -543,7 +543,7 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
 
                                     _cgiRetSentence = _security.DecodResponse(_httpBody, _orgUri.Host, System.Text.Encoding.UTF8);
                                     _security.UidCtl(_orgUri, _cgiRetSentence);
-                                    this._as60_err = _security.AS60ERR;
+                                    this._as60Err = _security.AS60ERR;
 
                                     if (_cgiSentence.Contains("get_mp4_file") || _cgiSentence.Contains("get_mov"))
                                     {
@@ -643,8 +643,8 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
                                 APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() リトライ失敗");
 
                                 this._isErr = true;
-                                this._exeption = ex;
-                                if (_exeption.GetType() !=typeof(WebException))
+                                this._exception = ex;
+                                if (_exception.GetType() !=typeof(WebException))
                                 {
                                     APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() ★NotWebException ex=" + ex.ToString());
                                 }
