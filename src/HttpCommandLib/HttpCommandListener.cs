@@ -156,7 +156,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 						if (HttpCommandArrval != null)
 						{
 							HttpCommandEventArgs httpCommandEventArgs = new HttpCommandEventArgs(httpCommandAnalyzer.CgiType,
-                                                                                                 httpCommandAnalyzer.CommandoTyep,
+                                                                                                 httpCommandAnalyzer.CommandType,
 																								 httpCommandAnalyzer.PosInfos,
 																								 httpCommandAnalyzer.AlarmFrameInfos,
 																								 httpCommandAnalyzer.ScreenCount,

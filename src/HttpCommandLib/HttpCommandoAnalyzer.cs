@@ -628,7 +628,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
         /// <summary>
         /// HTTPプロトコルで実行するコマンド文字列
         /// </summary>
-        private string _commando;
+        private string _command;
 
         /// <summary>
         /// HTTPプロトコルで実行するコマンド種別
@@ -729,18 +729,18 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
         /// <summary>
         /// コマンド文字列
         /// </summary>
-        public string Commando
+        public string Command
         {
             get
             {
-                return this._commando;
+                return this._command;
             }
         }
 
         /// <summary>
         /// コマンド種別
         /// </summary>
-        public HttpCommandType CommandoTyep
+        public HttpCommandType CommandType
         {
             get
             {
@@ -751,7 +751,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
         /// <summary>
         /// コマンドパラメータ
         /// </summary>
-        public string CommandoParameter
+        public string CommandParameter
         {
             get
             {
@@ -859,9 +859,8 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                    )
                 {
                     //コマンドの取得
-                    string[] commando = new string[0];
-                    commando = absPath.Split('/');
-                    _commando = commando[2];
+                    string[] pathSegments = absPath.Split('/');
+                    _command = pathSegments[2];
 
                     return true;
                 }
@@ -942,11 +941,11 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                     screenCount = "7";
                     break;
                 default:
-                    int num = 0;
-                    int.TryParse(screenNo, out num);
-                    if (num > 0)
+                    int number;
+                    int.TryParse(screenNo, out number);
+                    if (number > 0)
                     { 
-                        _judgeScreenType = num;
+                        _judgeScreenType = number;
                     }
                     else
                     {
@@ -975,10 +974,8 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                 _parameter = _parameter.ToLower();
 
                 //パラメータの配列化
-                string[] query = new string[0];
-                query = _parameter.TrimStart('?').Split('&');
-                string[] arg = new string[0];
-                arg = query[0].Split('=');
+                string[] query = _parameter.TrimStart('?').Split('&');
+                string[] arg = query[0].Split('=');
 
                 //連携コマンド(CGIに指定された引数により)解析
                 switch (arg[0])
@@ -1238,8 +1235,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                     _commandType = HttpCommandType.SequenceStart;
                                     if (query.Length == 2)
                                     {
-                                        string[] cmd = new string[0];
-                                        cmd = query[1].Split('=');
+                                        string[] cmd = query[1].Split('=');
                                         if (cmd[0] == HTTP_GSEQ)
                                         {
                                             if (CheckSequenceNo(Int32.Parse(cmd[1])))
@@ -1258,16 +1254,14 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                     }
                                     else if (query.Length == 3)
                                     {
-                                        string[] cmd = new string[0];
-                                        cmd = query[1].Split('=');
+                                        string[] cmd = query[1].Split('=');
                                         if (cmd[0] == HTTP_GSEQ)
                                         {
                                             if (CheckSequenceNo(Int32.Parse(cmd[1])))
                                             {
                                                 _sequenceNo = Int32.Parse(cmd[1]);
 
-                                                string[] arg1 = new string[0];
-                                                arg1 = query[2].Split('=');
+                                                string[] arg1 = query[2].Split('=');
                                                 if (arg1[0] == HTTP_INTERVAL)
                                                 {
                                                     if (CheckInterval(Int32.Parse(arg1[1])))
@@ -1295,8 +1289,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                             {
                                                 _interval = Int32.Parse(cmd[1]);
 
-                                                string[] arg1 = new string[0];
-                                                arg1 = query[2].Split('=');
+                                                string[] arg1 = query[2].Split('=');
                                                 if (arg1[0] == HTTP_GSEQ)
                                                 {
                                                     if (CheckSequenceNo(Int32.Parse(arg1[1])))
@@ -1337,8 +1330,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                 _commandType = HttpCommandType.SequenceStart;
                                 if (query.Length == 2)
                                 {
-                                    string[] cmd = new string[0];
-                                    cmd = query[0].Split('=');
+                                    string[] cmd = query[0].Split('=');
                                     if (CheckSequenceNo(Int32.Parse(cmd[1])))
                                     {
                                         _sequenceNo = Int32.Parse(cmd[1]);
@@ -1355,16 +1347,14 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                 }
                                 else if (query.Length == 3)
                                 {
-                                    string[] cmd = new string[0];
-                                    cmd = query[0].Split('=');
+                                    string[] cmd = query[0].Split('=');
                                     if (CheckSequenceNo(Int32.Parse(cmd[1])))
                                     {
                                         _sequenceNo = Int32.Parse(cmd[1]);
 
                                         if (String.Compare(query[1], HTTP_CMDSEQ_START, true) == 0)
                                         {
-                                            string[] arg1 = new string[0];
-                                            arg1 = query[2].Split('=');
+                                            string[] arg1 = query[2].Split('=');
                                             if (arg1[0] == HTTP_INTERVAL)
                                             {
                                                 if (CheckInterval(Int32.Parse(arg1[1])))
@@ -1383,8 +1373,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                         }
                                         else if (String.Compare(query[2], HTTP_CMDSEQ_START, true) == 0)
                                         {
-                                            string[] arg1 = new string[0];
-                                            arg1 = query[1].Split('=');
+                                            string[] arg1 = query[1].Split('=');
                                             if (arg1[0] == HTTP_INTERVAL)
                                             {
                                                 if (CheckInterval(Int32.Parse(arg1[1])))
@@ -1421,8 +1410,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                 _commandType = HttpCommandType.SequenceStart;
                                 if (query.Length == 3)
                                 {
-                                    string[] cmd = new string[0];
-                                    cmd = query[0].Split('=');
+                                    string[] cmd = query[0].Split('=');
                                     if (CheckInterval(Int32.Parse(cmd[1])))
                                     {
                                         _interval = Int32.Parse(cmd[1]);
@@ -1432,7 +1420,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                                         return false;
                                     }
 
-                                    string[] arg1 = new string[0];
+                                    string[] arg1;
                                     if (String.Compare(query[1], HTTP_CMDSEQ_START, true) == 0)
                                     {
                                         arg1 = query[2].Split('=');
@@ -1612,9 +1600,9 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 
                 return true;
             }
-            catch (Exception msg)
+            catch (Exception ex)
             {
-                APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandoAnalyzer.CheckPosQuery() Err=" + msg.Message);
+                APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandoAnalyzer.CheckPosQuery() Err=" + ex.Message);
                 return false;
             }
         }
@@ -1632,8 +1620,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 
             posNo = 0;
             cameraNo = 0;
-            string[] parameter = new string[0];
-            parameter = posQuery.Split('=');
+            string[] parameter = posQuery.Split('=');
 
             if (parameter.Length != 2)
             {
@@ -1694,8 +1681,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
             frameNo = 0;
             frameColor = 0;
             frameEffect = false;
-            string[] parameter = new string[0];
-            parameter = frameQuery.Split('=');
+            string[] parameter = frameQuery.Split('=');
 
             if (parameter.Length != 2)
             {
@@ -1733,9 +1719,9 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                         frameColor = Convert.ToUInt32(strColor, 16);
                         frameEffect = true;
                     }
-                    catch (Exception msg)
+                    catch (Exception ex)
                     {
-                        APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandoAnalyzer.CheckAlarmFrameQuery() data=" + parameter[1].ToString() + " ★Exception = " + msg.ToString());
+                        APLog.Print("TRACE", APLog.LogLevel.Debug, "HttpCommandoAnalyzer.CheckAlarmFrameQuery() data=" + parameter[1] + " ★Exception = " + ex.ToString());
                         return false;
                     }
                 }
@@ -1889,15 +1875,13 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
         /// <returns>コマンドパラメータ</returns>
         private string RemovesDummyParameter(string query)
         {
-            string parameterm = "";
+            string parameters = "";
 
             query = query.TrimStart('?');
 
-            string[] querys = new string[0];
-            querys = query.Split('&');
+            string[] querys = query.Split('&');
 
-            string[] pages = new string[0];
-            pages = querys[querys.Length - 1].Split('=');
+            string[] pages = querys[querys.Length - 1].Split('=');
 
             if (String.Compare(pages[0], HTTP_DUMMY, true) == 0)
             {
@@ -1905,18 +1889,18 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 
                 for (int i = 0; i < querys.Length - 1; i++)
                 {
-                    parameterm += (querys[i] + "&");
+                    parameters += (querys[i] + "&");
                 }
 
                 // "&"を削除
-                parameterm = parameterm.TrimEnd('&');
+                parameters = parameters.TrimEnd('&');
             }
             else
             {
-                parameterm = query;
+                parameters = query;
             }
 
-            return parameterm;
+            return parameters;
         }
 
         #endregion
