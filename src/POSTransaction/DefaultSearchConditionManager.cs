@@ -92,27 +92,27 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
             _reader.Load(fileName);
             XmlDocument doc = (XmlDocument)_reader.Clone();
 
-            // SearchConditin取得
-            XmlNodeList xmlColorSet = doc.GetElementsByTagName("SearchCondition");
-            for (int i = 0; (i < xmlColorSet.Count); i++)
+            // SearchCondition取得
+            XmlNodeList xmlSearchConditions = doc.GetElementsByTagName("SearchCondition");
+            for (int i = 0; (i < xmlSearchConditions.Count); i++)
             {
-                XmlElement xmlNode = (XmlElement)xmlColorSet.Item(i);
+                XmlElement xmlNode = (XmlElement)xmlSearchConditions.Item(i);
 
                 byte ListOfOrder = byte.Parse(xmlNode.GetAttribute("ListOfOrder"));
-                string Title = xmlNode.GetAttribute("Title").ToString();
+                string Title = xmlNode.GetAttribute("Title");
 
                 DefaultSearchCondition retCondition = new DefaultSearchCondition(ListOfOrder, Title);
 
-                // SearchConditinItem取得
-                XmlNodeList xmlColorSetDetail = xmlNode.GetElementsByTagName("SearchConditionItem");
-                for (int k = 0; (k < xmlColorSetDetail.Count); k++)
+                // SearchConditionItem取得
+                XmlNodeList xmlSearchConditionItems = xmlNode.GetElementsByTagName("SearchConditionItem");
+                for (int k = 0; (k < xmlSearchConditionItems.Count); k++)
                 {
-                    XmlElement xmlNodeDetail = (XmlElement)xmlColorSetDetail.Item(k);
+                    XmlElement xmlNodeDetail = (XmlElement)xmlSearchConditionItems.Item(k);
 
                     int ListOfOrderDetail = int.Parse(xmlNodeDetail.GetAttribute("ListOfOrder"));
                     int MainItem = int.Parse(xmlNodeDetail.GetAttribute("MainItem"));
                     int SubItem = int.Parse(xmlNodeDetail.GetAttribute("SubItem"));
-                    string Value = xmlNodeDetail.GetAttribute("Value").ToString();
+                    string Value = xmlNodeDetail.GetAttribute("Value");
 
                     DefaultSearchConditionItem item = new DefaultSearchConditionItem(ListOfOrderDetail, MainItem, SubItem, Value);
                     retCondition.Items.Add(item);

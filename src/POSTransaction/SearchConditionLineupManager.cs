@@ -21,7 +21,7 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
         // 表示順序情報取得
         public SortedList<int, int> LineupList
         {
-            //Key:表示順 Vlaue:メイン項目Enum
+            //Key:表示順 Value:メイン項目Enum
             get
             {
                 return _lineupList;
@@ -53,7 +53,7 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
         public SortedList<int, int> GetLineupInfo(string culture)
         {
             _reader = new XmlDocument();
-            //Key:表示順 Vlaue:メイン項目Enum
+            //Key:表示順 Value:メイン項目Enum
             _lineupList = new SortedList<int, int>();
             string fileName = _fileName;
 
@@ -62,13 +62,13 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
                 _reader.Load(fileName);
                 XmlDocument doc = (XmlDocument)_reader.Clone();
 
-                // SearchConditin取得
-                XmlNodeList xmlColorSet = doc.GetElementsByTagName("SearchCondition");
+                // SearchCondition取得
+                XmlNodeList xmlSearchConditions = doc.GetElementsByTagName("SearchCondition");
 
                 SortedList<int, int> retParam = new SortedList<int, int>();
-                for (int i = 0; (i < xmlColorSet.Count); i++)
+                for (int i = 0; (i < xmlSearchConditions.Count); i++)
                 {
-                    XmlElement xmlNode = (XmlElement)xmlColorSet.Item(i);
+                    XmlElement xmlNode = (XmlElement)xmlSearchConditions.Item(i);
 
                     int MainItemVal;
                     int ListOfOrderVal;
@@ -110,7 +110,7 @@ namespace Lorvolin.Bus.Asx.FW.POSTransaction
                     "SearchConditionLineupManager.GetLineupInfo() Main = " + ex.Message + ", StackTrace = " + ex.StackTrace);
             }
 
-            //Key:表示順 Vlaue:メイン項目Enum
+            //Key:表示順 Value:メイン項目Enum
             return _lineupList;
         }
 
