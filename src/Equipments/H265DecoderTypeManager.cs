@@ -17,14 +17,14 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         private XmlDocument _reader;
 
         /// <summary>
-        /// インスタスン
+        /// インスタンス
         /// </summary>
-        private static H265DecoderTypeManager _H265DecodeTypeinstance;
+        private static H265DecoderTypeManager _instance;
 
         /// <summary>
         /// オブジェクトテーブル
         /// </summary>
-        private Dictionary<string, object> _H265DecodeTypeTable;
+        private Dictionary<string, object> _h265DecodeTypeTable;
 
         /// <summary>
         /// ファイル名
@@ -37,23 +37,23 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         private static object _syncRoot = new object();
 
         /// <summary>
-        /// インスタスン
+        /// インスタンス
         /// </summary>
         public static H265DecoderTypeManager Instance
         {
             get
             {
-                if (_H265DecodeTypeinstance == null)
+                if (_instance == null)
                 {
                     lock (_syncRoot)
                     {
-                        if (_H265DecodeTypeinstance == null)
+                        if (_instance == null)
                         {
-                            _H265DecodeTypeinstance = new H265DecoderTypeManager();
+                            _instance = new H265DecoderTypeManager();
                         }
                     }
                 }
-                return _H265DecodeTypeinstance;
+                return _instance;
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// </summary>
         public void Load()
         {
-            _H265DecodeTypeTable = new Dictionary<string, object>();
+            _h265DecodeTypeTable = new Dictionary<string, object>();
 
             // H.265ハードウェアデコードとソフトウェアデコードを使い分けるカメラのリストを読み込む
             _reader = new XmlDocument();
@@ -82,7 +82,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             for (int i = 0; i < node.Count; i++)
             {
                 string name = ((XmlElement)(node.Item(i))).GetAttribute("name");
-                _H265DecodeTypeTable[name] = null;
+                _h265DecodeTypeTable[name] = null;
             }
         }
 
@@ -93,7 +93,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// <returns></returns>
         public bool ContainsNotSuppportedH265HardwareDecode(string key)
         {
-            foreach (string findKey in _H265DecodeTypeTable.Keys)
+            foreach (string findKey in _h265DecodeTypeTable.Keys)
             {
                 if ((String.IsNullOrEmpty(findKey) == false) && (key.IndexOf(findKey) >= 0))
                 {
