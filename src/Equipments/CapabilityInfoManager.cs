@@ -605,9 +605,9 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
 
             // 入力機種名から除外文字列を削除
             string tmpName = dispCatalogName;
-            foreach (string excude in _excludeChars)
+            foreach (string exclude in _excludeChars)
             {
-                tmpName = tmpName.StartsWith(excude) ? tmpName.Substring(excude.Length) : tmpName;
+                tmpName = tmpName.StartsWith(exclude) ? tmpName.Substring(exclude.Length) : tmpName;
             }
 
             string acName = MakeKey(tmpName, null);
@@ -618,9 +618,9 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             {
                 // 除外文字列を削除
                 temp = key;
-                foreach (string excude in _excludeChars)
+                foreach (string exclude in _excludeChars)
                 {
-                    temp = temp.StartsWith(excude) ? temp.Substring(excude.Length) : temp;
+                    temp = temp.StartsWith(exclude) ? temp.Substring(exclude.Length) : temp;
                 }
 
                 // 一致文字列部分を取り出し、一致文字列部分がAC号機の場合
@@ -645,9 +645,9 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             {
                 // 除外文字列を削除
                 temp = key;
-                foreach (string excude in _excludeChars)
+                foreach (string exclude in _excludeChars)
                 {
-                    temp = temp.StartsWith(excude) ? temp.Substring(excude.Length) : temp;
+                    temp = temp.StartsWith(exclude) ? temp.Substring(exclude.Length) : temp;
                 }
 
                 // 一致文字列部分を取り出し、一致文字列部分がAC号機の場合
@@ -952,14 +952,10 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
 
                 // 区切り文字を＝として、配列に格納する
                 string[] keyValue = s.Split(separator2, 2, StringSplitOptions.RemoveEmptyEntries);
-
-                // ループ内で扱うインデックスを宣言する。
-                int i = 0;
-
                 // 2分割であるなら
                 if (keyValue.Length >= 2) {
 
-                    string trimKey = keyValue[i + 0].Trim();
+                    string trimKey = keyValue[0].Trim();
 
                     // キーがあるかどうか
                     if (!dic.ContainsKey(trimKey)) {
@@ -1743,7 +1739,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 for (int i = 0; i < SQLSERVER_VERSION_NUM; i++)
                 {
                     result[i] = readString.Substring(
-                    +startKey.Length + _versionDigit.Length * 4 + _sizeDigit.Length + _sqlserverVersionDigit.Length * i,
+                    startKey.Length + _versionDigit.Length * 4 + _sizeDigit.Length + _sqlserverVersionDigit.Length * i,
                     _sqlserverVersionDigit.Length);
                     APLog.Print("FW", APLog.LogLevel.Debug, "CapabilityInfoManager.GetSqlServerVersionBackup() SQLServerVersion[" + i + "]=" + result[i]);
                     int tempInt = Int32.Parse(result[i]);

@@ -44,7 +44,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         public struct ExDeviceInfo
         {
             /// <summary>外部出力機器定義</summary>
-            private int _exDeviceID;
+            private int _exDeviceType;
 
             /// <summary>カタログ名</summary>
             private string _catalogName;
@@ -55,8 +55,8 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
 
             public int ExDeviceType
             {
-                get { return _exDeviceID; }
-                set { _exDeviceID = value; }
+                get { return _exDeviceType; }
+                set { _exDeviceType = value; }
             }
 
             public string CatalogName
@@ -144,12 +144,12 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             XmlNodeList elemList = reader.GetElementsByTagName("ExDevice");
             for (int i = 0; i < elemList.Count; i++)
             {
-                XmlElement _element = (XmlElement)elemList.Item(i);
+                XmlElement element = (XmlElement)elemList.Item(i);
 
                 //パラメータを読み込む
-                int deviceType = Convert.ToInt32(_element.GetAttribute("DeviceType"));
-                string catalogName = _element.GetAttribute("CatalogName");
-                ExDeviceLevel level = (ExDeviceLevel)Convert.ToInt32(Convert.ToInt32(_element.GetAttribute("Level")));
+                int deviceType = Convert.ToInt32(element.GetAttribute("DeviceType"));
+                string catalogName = element.GetAttribute("CatalogName");
+                ExDeviceLevel level = (ExDeviceLevel)Convert.ToInt32(element.GetAttribute("Level"));
 
                 ExDeviceInfo exInfo = new ExDeviceInfo();
                 exInfo.ExDeviceType = deviceType;
@@ -169,8 +169,8 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             // 実行アセンブリのロケーションを取得
             string FullPath = Assembly.GetExecutingAssembly().Location;
             // パスのみ取得
-            int pos2=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-            return FullPath.Substring(0, pos2);
+            int pos=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            return FullPath.Substring(0, pos);
         }
 
         /// <summary>

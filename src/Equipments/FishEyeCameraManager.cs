@@ -214,14 +214,14 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// <returns></returns>
         public bool Is5mFisheyeCamera(string dispCatalogName)
         {
-            List<string> fileredList = new List<string>
+            List<string> filteredList = new List<string>
             {
                 "S4150",
                 "S4550",
                 "S4550L",
                 "S4550LM",
             };
-            int ct = (from data in fileredList
+            int ct = (from data in filteredList
                       where dispCatalogName.Contains(data)
                       select data).Count();
             return ct > 0;
@@ -234,7 +234,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// <returns></returns>
         public bool Is9mXSeriesFisheyeCamera(string dispCatalogName)
         {
-            List<string> fileredList = new List<string>
+            List<string> filteredList = new List<string>
             {
                 "X4171",
                 "X4170",
@@ -242,7 +242,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 "X4571L",
                 "X4571LM",
             };
-            int ct = (from data in fileredList
+            int ct = (from data in filteredList
                       where dispCatalogName.Contains(data)
                       select data).Count();
             return ct > 0;
@@ -267,13 +267,13 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             XmlNodeList elemList = reader.GetElementsByTagName("FishEyeCameraInfo");
             for(int i=0;i < elemList.Count;i++)
             {
-                XmlElement _element = (XmlElement)(elemList.Item(i));
+                XmlElement element = (XmlElement)(elemList.Item(i));
                 
                 //パラメータを読み込む
                 FishEyeCameraInfomation fEyeInfo;
                 fEyeInfo = new FishEyeCameraInfomation(
-                    _element.GetAttribute("DispCatalogName"),
-                    int.Parse(_element.GetAttribute("Type"))
+                    element.GetAttribute("DispCatalogName"),
+                    int.Parse(element.GetAttribute("Type"))
                 );
                 
                 _fCamList.Add(fEyeInfo);
@@ -283,23 +283,23 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             elemList = reader.GetElementsByTagName("DefaultMicLinkage");
             for (int i = 0; i < elemList.Count; i++)
             {
-                XmlElement _element = (XmlElement)(elemList.Item(i));
+                XmlElement element = (XmlElement)(elemList.Item(i));
 
                 //パラメータを読み込む
-                _defMicLink = int.Parse(_element.GetAttribute("Type"));
+                _defMicLink = int.Parse(element.GetAttribute("Type"));
             }
 
             // マイク連動動作タイプの各情報
             elemList = reader.GetElementsByTagName("MicLinkageInfo");
             for (int i = 0; i < elemList.Count; i++)
             {
-                XmlElement _element = (XmlElement)(elemList.Item(i));
+                XmlElement element = (XmlElement)(elemList.Item(i));
 
                 //パラメータを読み込む
                 FishEyeCameraMicLinkageInformation fCamMicLinkInfo;
                 fCamMicLinkInfo = new FishEyeCameraMicLinkageInformation(
-                    _element.GetAttribute("DispCatalogName"),
-                    int.Parse(_element.GetAttribute("Type"))
+                    element.GetAttribute("DispCatalogName"),
+                    int.Parse(element.GetAttribute("Type"))
                 );
 
                 _fCamMicLinkList.Add(fCamMicLinkInfo);
@@ -309,10 +309,10 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             elemList = reader.GetElementsByTagName("constant");
             for (int i = 0; i < elemList.Count; i++)
             {
-                XmlElement _element = (XmlElement)(elemList.Item(i));
+                XmlElement element = (XmlElement)(elemList.Item(i));
 
-                string key = _element.GetAttribute("name");
-                string val = _element.GetAttribute("value");
+                string key = element.GetAttribute("name");
+                string val = element.GetAttribute("value");
 
                 _constants.Add(key, val);
             }
@@ -386,8 +386,8 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             // 実行アセンブリのロケーションを取得
             string FullPath = Assembly.GetExecutingAssembly().Location;
             // パスのみ取得
-            int pos2=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-            return FullPath.Substring(0, pos2);
+            int pos=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            return FullPath.Substring(0, pos);
         }
 
         /// <summary>

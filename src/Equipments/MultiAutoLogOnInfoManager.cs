@@ -13,7 +13,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// <summary>
         /// InfoDictionary objects container
         /// </summary>
-        private Dictionary<string, object> _InfoDictionary;
+        private Dictionary<string, object> _infoDictionary;
 
         /// <summary>
         /// 同期用オブジェクト
@@ -25,7 +25,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         /// </summary>
         private MultiAutoLogOnInfoManager()
         {
-            _InfoDictionary = new Dictionary<string, object>();
+            _infoDictionary = new Dictionary<string, object>();
         }
 
         /// <summary>
@@ -71,12 +71,12 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
 
             string key = MakeKey(equipmentId, streamType, childId);
 
-            if (true == _InfoDictionary.ContainsKey(key))
+            if (true == _infoDictionary.ContainsKey(key))
             {
-                _InfoDictionary.Remove(key);
+                _infoDictionary.Remove(key);
             }
 
-            _InfoDictionary.Add(key, data);
+            _infoDictionary.Add(key, data);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             string key = MakeKey(equipmentId, streamType, childId);
             object value;
 
-            _InfoDictionary.TryGetValue(key, out value);
+            _infoDictionary.TryGetValue(key, out value);
 
             return value;
         }
@@ -111,9 +111,9 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
 
             string key = MakeKey(equipmentId, streamType, childId);
 
-            if(true == _InfoDictionary.ContainsKey(key))
+            if(true == _infoDictionary.ContainsKey(key))
             {
-                _InfoDictionary.Remove(key);
+                _infoDictionary.Remove(key);
             }
         }
 
@@ -124,9 +124,9 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         {
             APLog.Print("FW", APLog.LogLevel.Debug, "MultiAutoLogonInfoManager.DeleteAll()");
 
-            if (_InfoDictionary.Count > 0)
+            if (_infoDictionary.Count > 0)
             {
-                _InfoDictionary.Clear();
+                _infoDictionary.Clear();
             }
         }
 
@@ -143,7 +143,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
 
             string key = MakeKey(equipmentId, streamType, childId);
 
-            if (true == _InfoDictionary.ContainsKey(key))
+            if (true == _infoDictionary.ContainsKey(key))
             {
                 return true;
             }

@@ -18,7 +18,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         private XmlDocument _reader;
 
         /// <summary>
-        /// インスタスン
+        /// インスタンス
         /// </summary>
         private static PcMorInfoManager _instance;
 
@@ -38,7 +38,7 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
         private static object _syncRoot = new object();
 
         /// <summary>
-        /// インスタスン
+        /// インスタンス
         /// </summary>
         public static PcMorInfoManager Instance
         {
@@ -94,8 +94,8 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                 for (int i = 0; i < node.Count; i++)
                 {
                     XmlElement element = (XmlElement)node.Item(i);
-                    string name = element.GetAttribute("name").ToString();
-                    string value = element.GetAttribute("value").ToString();
+                    string name = element.GetAttribute("name");
+                    string value = element.GetAttribute("value");
 
                     if (!pcMorInfo.ContainsKey(name))
                     {

@@ -119,13 +119,13 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             XmlNodeList elemList = reader.GetElementsByTagName("constant");
             for(int i=0;i < elemList.Count;i++)
             {
-                XmlElement _element = (XmlElement)(elemList.Item(i));
+                XmlElement element = (XmlElement)(elemList.Item(i));
                 
                 //パラメータを読み込む
                 ScreenInformation screenInfo;
                 screenInfo = new ScreenInformation(
-                    _element.GetAttribute("name"),
-                    _element.GetAttribute("value")
+                    element.GetAttribute("name"),
+                    element.GetAttribute("value")
                 );
                 
                 _screenList.Add(screenInfo);
@@ -160,8 +160,8 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
             // 実行アセンブリのロケーションを取得
             string FullPath = Assembly.GetExecutingAssembly().Location;
             // パスのみ取得
-            int pos2=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-            return FullPath.Substring(0, pos2);
+            int pos=FullPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            return FullPath.Substring(0, pos);
         }
 
         /// <summary>
