@@ -11,48 +11,48 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             try
             {
-                using (ServiceController s = new ServiceController("AutoDeleter"))
+                using (ServiceController autoDeleter = new ServiceController("AutoDeleter"))
                 {
-                    if (s.Status != ServiceControllerStatus.Running && s.Status != ServiceControllerStatus.StartPending)
+                    if (autoDeleter.Status != ServiceControllerStatus.Running && autoDeleter.Status != ServiceControllerStatus.StartPending)
                     {
-                        s.Start();
+                        autoDeleter.Start();
                     }
-                    int i = 0;
-                    Boolean f = false;
-                    while (s.Status != ServiceControllerStatus.Running)
+                    int waitCount = 0;
+                    Boolean timedOut = false;
+                    while (autoDeleter.Status != ServiceControllerStatus.Running)
                     {
                         Thread.Sleep(10);
-                        s.Refresh();
-                        i++;
-                        if (i == 1000)
+                        autoDeleter.Refresh();
+                        waitCount++;
+                        if (waitCount == 1000)
                         {
-                            f = true;
+                            timedOut = true;
                             break;
                         }
                     }
-                    if (!f)
+                    if (!timedOut)
                     {
-                        using (ServiceController AR = new ServiceController("LorvolinAlarmReceiver"))
+                        using (ServiceController alarmReceiver = new ServiceController("LorvolinAlarmReceiver"))
                         {
-                            if (AR.Status != ServiceControllerStatus.Running && AR.Status != ServiceControllerStatus.StartPending)
+                            if (alarmReceiver.Status != ServiceControllerStatus.Running && alarmReceiver.Status != ServiceControllerStatus.StartPending)
                             {
-                                AR.Start();
+                                alarmReceiver.Start();
                             }
-                            i = 0;
-                            while (AR.Status != ServiceControllerStatus.Running)
+                            waitCount = 0;
+                            while (alarmReceiver.Status != ServiceControllerStatus.Running)
                             {
                                 Thread.Sleep(10);
-                                AR.Refresh();
-                                i++;
-                                if (i == 1000)
+                                alarmReceiver.Refresh();
+                                waitCount++;
+                                if (waitCount == 1000)
                                 {
-                                    f = true;
+                                    timedOut = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    return f;
+                    return timedOut;
                 }
             }
             catch (Exception)

@@ -50,7 +50,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <summary>
         /// クラスへの参照をグローバルアクセス可能とする変数(シングルトンパターンで実装)
         /// </summary>
-        private static SanyoDvrManager _SanyoDvrManager = null;
+        private static SanyoDvrManager _sanyoDvrManager = null;
 
         private SanyoDvrManager()
         {
@@ -64,17 +64,17 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             get
             {
-                if (_SanyoDvrManager == null)
+                if (_sanyoDvrManager == null)
                 {
                     lock (_syncRoot)
                     {
-                        if (_SanyoDvrManager == null)
+                        if (_sanyoDvrManager == null)
                         {
-                            _SanyoDvrManager = new SanyoDvrManager();
+                            _sanyoDvrManager = new SanyoDvrManager();
                         }
                     }
                 }
-                return _SanyoDvrManager;
+                return _sanyoDvrManager;
             }
         }
 
@@ -92,24 +92,24 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (_sanyoDvrDataTable.ContainsKey(sanyoDvrId))
             {
-                object o = null;
-                object strUrl = null;
-                object Header = null;
-                object PostData = null;
+                object missing = null;
+                object urlArgument = null;
+                object headers = null;
+                object postData = null;
 
                 SanyoDvrData req = _sanyoDvrDataTable[sanyoDvrId];
 
-                string strURL = "http://" + req.HostName;
+                string url = "http://" + req.HostName;
                 if (req.Port != 80)
                 {
-                    strURL += ":" + req.Port;
+                    url += ":" + req.Port;
                 }
                 try
                 {
-                    strUrl = strURL;
+                    urlArgument = url;
                     SHDocVw.InternetExplorerClass browserClass = new SHDocVw.InternetExplorerClass();
                     browserClass.Visible = true; //ブラウザ表示       
-                    browserClass.Navigate2(ref strUrl, ref o, ref o, ref Header, ref PostData);
+                    browserClass.Navigate2(ref urlArgument, ref missing, ref missing, ref headers, ref postData);
                 }
                 catch (Exception ex)
                 {
@@ -141,8 +141,8 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <summary>Csvファイルを読み込む</summary>
         private void ReadCsvFile()
         {
-            char[] s = { ',' };
-            string[] tmp;
+            char[] separator = { ',' };
+            string[] columns;
             int id = 0;
             int i;
 
@@ -153,13 +153,13 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 //ファイル存在確認にタイムアウトを設ける（存在しない場合、上位で監視する仕組みがあり長時間ハマルため）
                 bool endflag = false;
 
-                Task t = Task.Factory.StartNew(() =>
+                Task task = Task.Factory.StartNew(() =>
                 {
                     if (!File.Exists(this._fileSanyoDvrName))
                         this._fileSanyoDvrName = SanyoDvrManager._fileSanyoDvrNameDef;
                     endflag = true;
                 });
-                t.Wait(5000);
+                task.Wait(5000);
                 if (!endflag)
                     this._fileSanyoDvrName = SanyoDvrManager._fileSanyoDvrNameDef;
 
@@ -170,14 +170,14 @@ namespace Lorvolin.Bus.Asx.FW.Common
                     System.IO.StreamReader sr = new System.IO.StreamReader(this._fileSanyoDvrName, enc);
                     while (sr.Peek() >= 0)
                     {
-                        tmp = sr.ReadLine().Split(s);
-                        if (tmp.Length == 3)
+                        columns = sr.ReadLine().Split(separator);
+                        if (columns.Length == 3)
                         {
                             bool hasEmpty = false;
                             for (i = 0; i < 3; i++)
                             {
                                 //0:IP,1:port,2:レコーダー名
-                                if (string.IsNullOrEmpty(tmp[i]))
+                                if (string.IsNullOrEmpty(columns[i]))
                                 {
                                     hasEmpty = true;
                                     break;
@@ -187,14 +187,14 @@ namespace Lorvolin.Bus.Asx.FW.Common
                             {
                                 continue;
                             }
-                            string ipstr = tmp[0];
+                            string ipstr = columns[0];
                             int port;
-                            if ((int.TryParse(tmp[1], out port) == true)
+                            if ((int.TryParse(columns[1], out port) == true)
                                 && port >= 0 && port <= 65535)
                             {
-                                string extstr = tmp[2];
-                                SanyoDvrData st = new SanyoDvrData(ipstr, port, extstr);
-                                this._sanyoDvrDataTable.Add(id, st);
+                                string recorderName = columns[2];
+                                SanyoDvrData data = new SanyoDvrData(ipstr, port, recorderName);
+                                this._sanyoDvrDataTable.Add(id, data);
                                 id++;
                             }
                             else
