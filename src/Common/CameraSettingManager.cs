@@ -20,7 +20,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <summary>
         /// ログ出力タイトル
         /// </summary>
-        private const string LOG_MSG_TITTLE = "CameraSettingXMLData";
+        private const string LOG_MSG_TITLE = "CameraSettingXMLData";
         /// <summary>
         /// ログメッセージ定義
         /// </summary>
@@ -73,23 +73,23 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <summary>
         /// カメラ機種情報
         /// </summary>
-        private CameraSetting _CameraSetting;
+        private CameraSetting _cameraSetting;
         /// <summary>
         /// カメラビットレート情報
         /// </summary>
-        private CameraSettingBitrate _CameraSettingBitrate;
+        private CameraSettingBitrate _cameraSettingBitrate;
         /// <summary>
         /// カメラ画質情報
         /// </summary>
-        private CameraSettingQuality _CameraSettingQuality;
+        private CameraSettingQuality _cameraSettingQuality;
         /// <summary>
         /// カメラフレームレート情報
         /// </summary>
-        private CameraSettingRate _CameraSettingRate;
+        private CameraSettingRate _cameraSettingRate;
         /// <summary>
         /// カメラ解像度情報
         /// </summary>
-        private CameraSettingResolution _CameraSettingResolution;
+        private CameraSettingResolution _cameraSettingResolution;
 
         /// <summary>
         /// インスタンス
@@ -245,19 +245,19 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
 
             List<model> listdata = new List<model>();
-            if (this._CameraSetting == null)
+            if (this._cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + "CameraSetting.xml");
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + "CameraSetting.xml");
                 return listdata;
             }
 
             //全てのカテゴリを対象
-            foreach (var cat in this._CameraSetting.categorylist.category)
+            foreach (var cat in this._cameraSetting.categorylist.category)
             {
-                var camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+                var camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + "CameraSetting.xml");
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + "CameraSetting.xml");
                     continue;
                 }
 
@@ -291,13 +291,13 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>recparameter情報</returns>
         public recparameter GetRecParamByWidthAndHeight(int recorder, int width, int height, string version)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
             int mitnId = 0;
-            resolution widthResolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
+            resolution widthResolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
 
             if (widthResolution != null)
             {
@@ -305,7 +305,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             }
             else
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
             }
 
             return GetRecParamResolutionId(recorder, mitnId, version);
@@ -318,13 +318,13 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public int GetRecParamByWidthAndHeight(int width, int height)
         {
             int resolutionID = 0;
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return resolutionID;
             }
 
-            resolution widthResolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
+            resolution widthResolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
 
             if (widthResolution != null)
             {
@@ -332,7 +332,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             }
             else
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
             }
 
             return resolutionID;
@@ -348,7 +348,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             recparameter recparam = RecorderSettingManager.Instance.GetRecParameterByResolutionId(recorder, resolutionid, version);
             if (recparam == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRECPARAMETER + LOG_MSG_ERROR_PARAMETER + "resolutionid=" + resolutionid.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRECPARAMETER + LOG_MSG_ERROR_PARAMETER + "resolutionid=" + resolutionid.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
 
@@ -365,7 +365,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             recparameter recparam = RecorderSettingManager.Instance.GetRecParameterByRecId(recorder, recid, version);
             if (recparam == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRECPARAMETER + LOG_MSG_ERROR_PARAMETER + "recid=" + recid.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRECPARAMETER + LOG_MSG_ERROR_PARAMETER + "recid=" + recid.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
 
@@ -380,15 +380,15 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (CheckReadQuality() == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return null;
             }
 
 
-            quality quality = this._CameraSettingQuality.qualitylist.quality.Where(prm => prm.id == id).DefaultIfEmpty(null).First();
+            quality quality = this._cameraSettingQuality.qualitylist.quality.Where(prm => prm.id == id).DefaultIfEmpty(null).First();
             if (quality == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "id=" + id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "id=" + id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return null;
             }
 
@@ -403,11 +403,11 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (CheckReadQuality() == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return null;
             }
 
-            return this._CameraSettingQuality.qualitylist;
+            return this._cameraSettingQuality.qualitylist;
         }
 
         /// <summary>
@@ -418,15 +418,15 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (CheckReadResolution() == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "resolutionId=" + id);
                 return null;
             }
 
-            resolution resolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == id).DefaultIfEmpty(null).First();
+            resolution resolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == id).DefaultIfEmpty(null).First();
             if (resolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "id=" + id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "id=" + id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "resolutionId=" + id);
                 return null;
             }
@@ -442,10 +442,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (CheckReadResolution() == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
-            return this._CameraSettingResolution.resolutionlist;
+            return this._cameraSettingResolution.resolutionlist;
         }
 
         /// <summary>
@@ -457,9 +457,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public int GetImagePattern(string model, int comp, int resolutionId, ref int defResolutionID, configration config = null)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "resolutionId=" + resolutionId);
                 return -1;
             }
@@ -469,7 +469,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 ConfigInfo configinfo = GetConfig(model, comp, 0, 0);
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp);
                     return -1;
                 }
@@ -477,20 +477,20 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 conf = configinfo.camconf;
             }
 
-            var reso = this._CameraSettingResolution.typelist.resolutiontype.Where(prm => prm.id == conf.resolutiontype).DefaultIfEmpty(null).First();
+            var reso = this._cameraSettingResolution.typelist.resolutiontype.Where(prm => prm.id == conf.resolutiontype).DefaultIfEmpty(null).First();
             if (reso == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "type=" + conf.resolutiontype);
                 return -1;
             }
 
             ResolutionInfo resoinfo = new ResolutionInfo();
             resoinfo.resolutionlist = new List<resolution>();
-            resoinfo.defresolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.defresolution).DefaultIfEmpty(null).First();
+            resoinfo.defresolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.defresolution).DefaultIfEmpty(null).First();
             if (resoinfo.defresolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "type=" + conf.resolutiontype);
                 return -1;
             }
@@ -514,9 +514,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public int GetImagePattern(int recorderid, string model, int resolutionId, int comp, string version, ref int defResolutionID)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "recorderid=" + recorderid, "model=" + model, "resolutionId=" + resolutionId, "comp=" + comp);
                 return -1;
             }
@@ -524,7 +524,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             List<resolutioninfo> resolist = RecorderSettingManager.Instance.GetRecorderCompress(recorderid, model, version);
             if (resolist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_RECORDER_SETTING_RESOLUTION, "recorderid=" + recorderid, "model=" + model, "resolutionId=" + resolutionId);
                 return -1;
             }
@@ -549,21 +549,21 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (CheckReadResolution() == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "imagepattern=" + imagePatternId);
                 return null;
             }
-            if (this._CameraSettingResolution.imagepatternlist == null)
+            if (this._cameraSettingResolution.imagepatternlist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "imagepattern=" + imagePatternId);
                 return null;
             }
 
-            string cgiparam = (from data in this._CameraSettingResolution.imagepatternlist.imagepattern where data.id == imagePatternId select data.cgiparam).DefaultIfEmpty(null).First();
+            string cgiparam = (from data in this._cameraSettingResolution.imagepatternlist.imagepattern where data.id == imagePatternId select data.cgiparam).DefaultIfEmpty(null).First();
             if (cgiparam == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NO_IMAGEPATTERN + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION + "imagepattern" + " = " + imagePatternId);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NO_IMAGEPATTERN + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION + "imagepattern" + " = " + imagePatternId);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "imagepattern=" + imagePatternId);
             }
             return cgiparam;
@@ -574,25 +574,25 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// </summary>
         public bool IsOtherCamera(string model)
         {
-            if (_CameraSetting == null)
+            if (_cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
             //その他カテゴリ取得
-            category cat = this._CameraSetting.categorylist.category.Where(prm => prm.name == "other").DefaultIfEmpty(null).First();
+            category cat = this._cameraSetting.categorylist.category.Where(prm => prm.name == "other").DefaultIfEmpty(null).First();
             if (cat == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOOTHERCATEGORY + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOOTHERCATEGORY + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
             //拡張対応対象機種を全て確認
-            camsettinglist camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+            camsettinglist camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
             if (camsetlist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
 
             }
@@ -622,21 +622,21 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>符合化情報</returns>
         public CompListInfo GetCompList(string model)
         {
-            if (this._CameraSetting == null)
+            if (this._cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return null;
             }
 
             //指定機種の符合化情報を取得
             camsetting targetsetting = null;
             //全てのカテゴリを対象
-            foreach (var cat in this._CameraSetting.categorylist.category)
+            foreach (var cat in this._cameraSetting.categorylist.category)
             {
-                var camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+                var camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return null;
                 }
                 foreach (camsetting setting in camsetlist.settinglist)
@@ -671,15 +671,15 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //機種定義情報が存在しない場合は、その他機種の定義情報を利用する
             if (targetsetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Debug, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Debug, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 category etccat = null;
                 if (GetEtcCamSetting(ref targetsetting, ref etccat) == false)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCAMERATDATA + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCAMERATDATA + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return null;
                 }
 
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Debug, LOG_MSG_WARNING_GETETCDATA);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Debug, LOG_MSG_WARNING_GETETCDATA);
             }
 
             CompListInfo complist = new CompListInfo();
@@ -701,22 +701,22 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>フレームレート情報</returns>
         public rate GetRateByVal(int value)
         {
-            if (this._CameraSettingRate == null)
+            if (this._cameraSettingRate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 return null;
             }
 
-            if (this._CameraSettingRate.ratelist == null)
+            if (this._cameraSettingRate.ratelist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORATELISTDATA + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORATELISTDATA + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 return null;
             }
 
-            rate rate = this._CameraSettingRate.ratelist.rate.Where(prm => prm.value == value).DefaultIfEmpty(null).First();
+            rate rate = this._cameraSettingRate.ratelist.rate.Where(prm => prm.value == value).DefaultIfEmpty(null).First();
             if (rate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "value=" + value.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "value=" + value.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 return null;
             }
 
@@ -730,21 +730,21 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>true:対応／false:非対応</returns>
         public bool CheckH265Function(string model)
         {
-            if (this._CameraSetting == null)
+            if (this._cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
             camsetting targetsetting = null;
 
             //全てのカテゴリを対象
-            foreach (var cat in this._CameraSetting.categorylist.category)
+            foreach (var cat in this._cameraSetting.categorylist.category)
             {
-                var camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+                var camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return false;
                 }
                 foreach (camsetting setting in camsetlist.settinglist)
@@ -776,7 +776,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             if (targetsetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
@@ -804,7 +804,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             ConfigInfo configinfo = GetConfig(model, comp, width, height);
             if (configinfo == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                 return null;
             }
@@ -814,7 +814,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             ResolutionInfo resolution = GetResolutionList(model, comp, width, height, configinfo.camconf);
             if (resolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                 return null;
             }
@@ -823,7 +823,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             RateInfo rate = GetRateList(model, comp, width, height, configinfo.camconf);
             if (rate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                 return null;
             }
@@ -832,7 +832,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             QualityInfo quality = GetQualityList(model, comp, width, height, configinfo.camconf);
             if (quality == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                 return null;
             }
@@ -841,7 +841,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             bitratelistitem bitraterate = GetBitRate(model, comp, resolution.defresolution.width, resolution.defresolution.height, quality.defquality.id, rate.defrate.id, smartCoding, configinfo.camconf);
             if (bitraterate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                 return null;
             }
@@ -867,9 +867,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>画質情報</returns>
         public QualityInfo GetQualityList(string model, int comp, int width, int height, configration config = null)
         {
-            if (this._CameraSettingQuality == null)
+            if (this._cameraSettingQuality == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return null;
             }
             configration conf = config;
@@ -878,34 +878,34 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 ConfigInfo configinfo = GetConfig(model, comp, width, height);
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                     return null;
                 }
                 conf = configinfo.camconf;
             }
 
-            qualitytype type = this._CameraSettingQuality.typelist.qualitytype.Where(prm => prm.id == conf.quality).DefaultIfEmpty(null).First();
+            qualitytype type = this._cameraSettingQuality.typelist.qualitytype.Where(prm => prm.id == conf.quality).DefaultIfEmpty(null).First();
             if (type == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", quality=" + conf.quality.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", quality=" + conf.quality.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "quality=" + conf.quality);
                 return null;
             }
 
             QualityInfo qualityinfo = new QualityInfo();
             qualityinfo.qualitylist = new List<quality>();
-            qualityinfo.defquality = this._CameraSettingQuality.qualitylist.quality.Where(prm => prm.id == type.defquality).DefaultIfEmpty(null).First();
+            qualityinfo.defquality = this._cameraSettingQuality.qualitylist.quality.Where(prm => prm.id == type.defquality).DefaultIfEmpty(null).First();
             if (qualityinfo.defquality == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", quality=" + conf.quality.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTQUALITYDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", quality=" + conf.quality.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "quality=" + conf.quality, "defquality=" + type.defquality);
                 return null;
             }
 
             foreach (qualityid id in type.qualityid)
             {
-                quality quality = this._CameraSettingQuality.qualitylist.quality.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
+                quality quality = this._cameraSettingQuality.qualitylist.quality.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
                 if (quality != null)
                 {
                     qualityinfo.qualitylist.Add(quality);
@@ -925,9 +925,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラフレームレート情報</returns>
         public RateInfo GetRateList(string model, int comp, int width, int height, configration config = null)
         {
-            if (this._CameraSettingRate == null)
+            if (this._cameraSettingRate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 return null;
             }
             configration conf = config;
@@ -936,34 +936,34 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 ConfigInfo configinfo = GetConfig(model, comp, width, height);
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
                     return null;
                 }
                 conf = configinfo.camconf;
             }
 
-            ratetype type = this._CameraSettingRate.typelist.ratetype.Where(prm => prm.id == conf.rate).DefaultIfEmpty(null).First();
+            ratetype type = this._cameraSettingRate.typelist.ratetype.Where(prm => prm.id == conf.rate).DefaultIfEmpty(null).First();
             if (type == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", rate=" + conf.rate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", rate=" + conf.rate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "rate=" + conf.rate);
                 return null;
             }
 
             RateInfo rateinfo = new RateInfo();
             rateinfo.ratelist = new List<rate>();
-            rateinfo.defrate = this._CameraSettingRate.ratelist.rate.Where(prm => prm.id == type.defrate).DefaultIfEmpty(null).First();
+            rateinfo.defrate = this._cameraSettingRate.ratelist.rate.Where(prm => prm.id == type.defrate).DefaultIfEmpty(null).First();
             if (rateinfo.defrate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", rate=" + type.defrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", rate=" + type.defrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RATE, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "rate=" + conf.rate, "defrate=" + type.defrate);
                 return null;
             }
 
             foreach (rateid id in type.rateid)
             {
-                rate rate = this._CameraSettingRate.ratelist.rate.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
+                rate rate = this._cameraSettingRate.ratelist.rate.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
                 if (rate != null)
                 {
                     rateinfo.ratelist.Add(rate);
@@ -983,9 +983,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラ解像度情報</returns>
         public ResolutionInfo GetResolutionList(string model, int comp, int width, int height, configration config = null)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
             configration conf = config;
@@ -994,7 +994,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 ConfigInfo configinfo = GetConfig(model, comp, width, height);
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height);
 
                     return null;
@@ -1002,27 +1002,27 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 conf = configinfo.camconf;
             }
 
-            var reso = this._CameraSettingResolution.typelist.resolutiontype.Where(prm => prm.id == conf.resolutiontype).DefaultIfEmpty(null).First();
+            var reso = this._cameraSettingResolution.typelist.resolutiontype.Where(prm => prm.id == conf.resolutiontype).DefaultIfEmpty(null).First();
             if (reso == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "resolutiontype=" + conf.resolutiontype);
                 return null;
             }
 
             ResolutionInfo resoinfo = new ResolutionInfo();
             resoinfo.resolutionlist = new List<resolution>();
-            resoinfo.defresolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.defresolution).DefaultIfEmpty(null).First();
+            resoinfo.defresolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.defresolution).DefaultIfEmpty(null).First();
             if (resoinfo.defresolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "resolutiontype=" + conf.resolutiontype, "defresolution=" + reso.defresolution);
                 return null;
             }
 
             foreach (resolutionid id in reso.resolutionid)
             {
-                resolution resolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
+                resolution resolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
                 if (resolution != null)
                 {
                     resoinfo.resolutionlist.Add(resolution);
@@ -1040,16 +1040,16 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラ符合化形式</returns>
         public CompListInfo GetRecorderCompressList(int recorderid, string model, string version)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
 
             List<resolutioninfo> list = RecorderSettingManager.Instance.GetRecorderCompress(recorderid, model, version);
             if (list == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model);
                 return null;
             }
 
@@ -1076,16 +1076,16 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラ解像度情報</returns>
         public ResolutionInfo GetRecorderResolutionList(int recorderid, string model, int comp, string version)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
 
             List<resolutioninfo> list = RecorderSettingManager.Instance.GetRecorderResolution(recorderid, model, comp, version);
             if (list == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model + ", comp=" + comp.ToString());
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model + ", comp=" + comp.ToString());
                 return null;
             }
 
@@ -1094,7 +1094,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             resoinfo.defresolution = new resolution();
             foreach (resolutioninfo reso in list)
             {
-                resolution resolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.resolutionid).DefaultIfEmpty(null).First();
+                resolution resolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.resolutionid).DefaultIfEmpty(null).First();
                 if (resolution != null)
                 {
                     if (resoinfo.defresolution.name == null)
@@ -1118,9 +1118,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラ解像度情報</returns>
         public ResolutionInfo GetResolutionList(string model, int comp, int width, int height, int imagePattern, configration config = null)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern);
 
                 return new ResolutionInfo() { defresolution = new resolution(), resolutionlist = new List<resolution>() };
@@ -1131,7 +1131,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 ConfigInfo configinfo = GetConfig(model, comp, width, height);
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern);
 
                     return new ResolutionInfo() { defresolution = new resolution(), resolutionlist = new List<resolution>() };
@@ -1139,10 +1139,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 conf = configinfo.camconf;
             }
 
-            var reso = this._CameraSettingResolution.typelist.resolutiontype.Where(prm => prm.id == conf.resolutiontype).DefaultIfEmpty(null).First();
+            var reso = this._cameraSettingResolution.typelist.resolutiontype.Where(prm => prm.id == conf.resolutiontype).DefaultIfEmpty(null).First();
             if (reso == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern, "type=" + conf.resolutiontype);
 
                 return new ResolutionInfo() { defresolution = new resolution(), resolutionlist = new List<resolution>() };
@@ -1150,10 +1150,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             ResolutionInfo resoinfo = new ResolutionInfo();
             resoinfo.resolutionlist = new List<resolution>();
-            resoinfo.defresolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.defresolution).DefaultIfEmpty(null).First();
+            resoinfo.defresolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.defresolution).DefaultIfEmpty(null).First();
             if (resoinfo.defresolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern, "type=" + conf.resolutiontype);
                 return new ResolutionInfo() { defresolution = new resolution(), resolutionlist = new List<resolution>() };
             }
@@ -1162,7 +1162,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             {
                 if (imagePattern == id.imagepattern)
                 {
-                    resolution resolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
+                    resolution resolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == id.value).DefaultIfEmpty(null).First();
                     if (resolution != null)
                     {
                         resoinfo.resolutionlist.Add(resolution);
@@ -1172,7 +1172,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             if (resoinfo.resolutionlist.Count == 0)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + ", imagepattern=" + imagePattern + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NODEFAULTRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", type=" + conf.resolutiontype.ToString() + ", imagepattern=" + imagePattern + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern, "type=" + conf.resolutiontype);
 
             }
@@ -1190,9 +1190,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラ解像度情報</returns>
         public ResolutionInfo GetRecorderResolutionList(int recorderid, string model, int comp, int imagePattern, string version)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION, "recorderid=" + recorderid, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern);
                 return new ResolutionInfo() { defresolution = new resolution(), resolutionlist = new List<resolution>() };
             }
@@ -1200,7 +1200,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             List<resolutioninfo> list = RecorderSettingManager.Instance.GetRecorderResolution(recorderid, model, comp, version);
             if (list == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model + ", comp=" + comp.ToString() + ", imagepattern=" + imagePattern.ToString());
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model + ", comp=" + comp.ToString() + ", imagepattern=" + imagePattern.ToString());
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_RECORDER_SETTING_RESOLUTION, "recorderid=" + recorderid, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern);
                 return new ResolutionInfo() { defresolution = new resolution(), resolutionlist = new List<resolution>() };
             }
@@ -1213,7 +1213,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             {
                 if (reso.imagepattern == imagePattern)
                 {
-                    resolution resolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.resolutionid).DefaultIfEmpty(null).First();
+                    resolution resolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.id == reso.resolutionid).DefaultIfEmpty(null).First();
                     if (resolution != null)
                     {
                         if (resoinfo.defresolution.name == null)
@@ -1227,7 +1227,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             if (resoinfo.resolutionlist.Count == 0)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model + ", comp=" + comp.ToString() + ", imagepattern=" + imagePattern.ToString());
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORECORDERRESOLUTION + LOG_MSG_ERROR_PARAMETER + "recorderid=" + recorderid.ToString() + ", model=" + model + ", comp=" + comp.ToString() + ", imagepattern=" + imagePattern.ToString());
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_RECORDER_SETTING_RESOLUTION, "recorderid=" + recorderid, "model=" + model, "comp=" + comp, "imagepattern=" + imagePattern);
 
             }
@@ -1247,9 +1247,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public bitratelistitem GetBitRate(string model, int comp, int width, int height, int qualityid, int rate, int smartCoding, configration config = null)
         {
-            if (this._CameraSettingBitrate == null)
+            if (this._cameraSettingBitrate == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
                 return null;
             }
 
@@ -1259,7 +1259,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 ConfigInfo configinfo = GetConfig(model, comp, width, height);
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "rate=" + rate, "quality=" + qualityid, "smartcoding=" + smartCoding);
 
                     return null;
@@ -1267,18 +1267,18 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 conf = configinfo.camconf;
             }
 
-            bitratetable bitratetable = this._CameraSettingBitrate.bitratetablelist.bitratetable.Where(prm => prm.id == conf.bitrate).DefaultIfEmpty(null).First();
+            bitratetable bitratetable = this._cameraSettingBitrate.bitratetablelist.bitratetable.Where(prm => prm.id == conf.bitrate).DefaultIfEmpty(null).First();
 
             if (bitratetable == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATETABLE + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATETABLE + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE, "model=" + model, "comp=" + comp, "width=" + width, "height=" + height, "rate=" + rate, "quality=" + qualityid, "smartcoding=" + smartCoding, "bitratetable=" + conf.bitrate);
 
                 return null;
             }
 
             int resolution = 0;
-            var widthResolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
+            var widthResolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
 
             if (widthResolution != null)
             {
@@ -1288,7 +1288,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             var complist = bitratetable.complist.Where(prm => prm.id == comp).Where(prm => prm.resolutionid == resolution).DefaultIfEmpty(null).First();
             if (complist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE, "model=" + model, "comp=" + comp, "resolutiont=" + resolution, "rate=" + rate, "quality=" + qualityid, "smartcoding=" + smartCoding, "bitratetable=" + conf.bitrate);
 
                 return null;
@@ -1297,16 +1297,16 @@ namespace Lorvolin.Bus.Asx.FW.Common
             bitrate bitrateinfo = complist.bitratelist.Where(prm => prm.quality == qualityid).Where(prm => prm.rate == rate).Where(prm => prm.smartCoding == smartCoding).DefaultIfEmpty(null).First();
             if (bitrateinfo == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE, "model=" + model, "comp=" + comp, "resolutiont=" + resolution, "rate=" + rate, "quality=" + qualityid, "smartcoding=" + smartCoding, "bitratetable=" + conf.bitrate);
 
                 return null;
             }
 
-            bitratelistitem item = this._CameraSettingBitrate.bitratelist.bitrate.Where(prm => prm.id == bitrateinfo.value).DefaultIfEmpty(null).First();
+            bitratelistitem item = this._cameraSettingBitrate.bitratelist.bitrate.Where(prm => prm.id == bitrateinfo.value).DefaultIfEmpty(null).First();
             if (item == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + ", value=" + bitrateinfo.value.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETBITRATEDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + ", qualityid=" + qualityid.ToString() + ", rate=" + rate.ToString() + ", smartCoding=" + smartCoding.ToString() + ", tableid=" + conf.bitrate.ToString() + ", value=" + bitrateinfo.value.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE);
                 ShowInvalidMessage(LOG_MSG_FILE_NAME_CAMERA_SETTING_BITRATE, "model=" + model, "comp=" + comp, "resolutiont=" + resolution, "rate=" + rate, "quality=" + qualityid, "smartcoding=" + smartCoding, "bitratetable=" + conf.bitrate, "bitrate=" + bitrateinfo.value);
 
                 return null;
@@ -1332,7 +1332,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
                 if (configinfo == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return false;
                 }
                 conf = configinfo.camconf;
@@ -1340,7 +1340,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             if (conf == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
@@ -1380,16 +1380,16 @@ namespace Lorvolin.Bus.Asx.FW.Common
             int streamCount = 1;
             bool searchEnd = false;
 
-            if (this._CameraSetting == null)
+            if (this._cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return streamCount;
             }
 
             //全てのカテゴリを対象
-            foreach (var cat in this._CameraSetting.categorylist.category)
+            foreach (var cat in this._cameraSetting.categorylist.category)
             {
-                var camsetlist = this._CameraSetting.camsettinglist.Where(parm => parm.category == cat.id).DefaultIfEmpty(null).First();
+                var camsetlist = this._cameraSetting.camsettinglist.Where(parm => parm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist != null)
                 {
 
@@ -1423,19 +1423,19 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public int GetCategory(string model)
         {
-            if (_CameraSetting == null)
+            if (_cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return 0;
             }
 
             //全てのカテゴリを対象
-            foreach (var cat in this._CameraSetting.categorylist.category)
+            foreach (var cat in this._cameraSetting.categorylist.category)
             {
-                var camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+                var camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category id =" + cat.id + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category id =" + cat.id + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return 0;
                 }
                 foreach (camsetting setting in camsetlist.settinglist)
@@ -1459,19 +1459,19 @@ namespace Lorvolin.Bus.Asx.FW.Common
         private bool GetEtcCamSetting(ref camsetting pcamsetting, ref category pcat)
         {
             //その他カテゴリ取得
-            category cat = this._CameraSetting.categorylist.category.Where(prm => prm.name == CATEGORY_ETC).DefaultIfEmpty(null).First();
+            category cat = this._cameraSetting.categorylist.category.Where(prm => prm.name == CATEGORY_ETC).DefaultIfEmpty(null).First();
             if (cat == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
 
             }
 
-            camsettinglist camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+            camsettinglist camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
             pcamsetting = camsetlist.settinglist.DefaultIfEmpty(null).First();
             if (pcamsetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCATEGORY + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCATEGORY + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
@@ -1508,7 +1508,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 listdataref = targetsetting.configrationlist.Where(prm => prm.comp == compcondition).ToList();
                 if (listdataref.Count() == 0)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCTARGETCOMPDATA + LOG_MSG_ERROR_PARAMETER + "comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCTARGETCOMPDATA + LOG_MSG_ERROR_PARAMETER + "comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return false;
                 }
             }
@@ -1538,7 +1538,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //解像度が一致しているものが1件もない場合は1件目で返却する
             if (conf == null && defaultconf == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCAMERATDATA + LOG_MSG_ERROR_PARAMETER + "comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCAMERATDATA + LOG_MSG_ERROR_PARAMETER + "comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return false;
             }
 
@@ -1625,15 +1625,15 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラモデル設定情報</returns>
         private ConfigInfo GetConfig(string model, int comp, int width, int height)
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
 
             //指定機種の解像度取得
             int resolution = 0;
-            var widthResolution = this._CameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
+            var widthResolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
 
             if (widthResolution != null)
             {
@@ -1641,7 +1641,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             }
             else
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Debug, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Debug, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
             }
 
             return GetConfig(model, comp, resolution);
@@ -1656,9 +1656,9 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns>カメラモデル設定情報</returns>
         private ConfigInfo GetConfig(string model, int comp, int resolution)
         {
-            if (this._CameraSetting == null)
+            if (this._cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return null;
             }
 
@@ -1666,12 +1666,12 @@ namespace Lorvolin.Bus.Asx.FW.Common
             category targetcategory = null;
             camsetting targetsetting = null;
             //全てのカテゴリを対象
-            foreach (var cat in this._CameraSetting.categorylist.category)
+            foreach (var cat in this._cameraSetting.categorylist.category)
             {
-                var camsetlist = this._CameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
+                var camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category id =" + cat.id + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category id =" + cat.id + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return null;
                 }
                 foreach (camsetting setting in camsetlist.settinglist)
@@ -1721,16 +1721,16 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             if (targetconfig == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Debug, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Debug, LOG_MSG_ERROR_NOTARGETCAMERADATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
 
                 //機種定義情報が存在しない場合は、その他機種の定義情報を利用する
                 if (GetEtcCamConf(comp, resolution, ref targetconfig, ref targetcategory) == false)
                 {
-                    APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCAMERATDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOETCCAMERATDATA + LOG_MSG_ERROR_PARAMETER + "model=" + model + ", comp=" + comp.ToString() + ", resolution=" + resolution.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     return null;
                 }
 
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Debug, LOG_MSG_WARNING_GETETCDATA);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Debug, LOG_MSG_WARNING_GETETCDATA);
 
             }
 
@@ -1777,7 +1777,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //カメラビットレート情報の定義ファイルが存在有無
             if (System.IO.File.Exists(filename) == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
                 return false;
             }
 
@@ -1786,7 +1786,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CameraSettingBitrate));
 
             //デシリアライズ
-            this._CameraSettingBitrate = (CameraSettingBitrate)serializer.Deserialize(fs);
+            this._cameraSettingBitrate = (CameraSettingBitrate)serializer.Deserialize(fs);
 
             fs.Close();
 
@@ -1806,7 +1806,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //カメラ画質情報の定義ファイルが存在有無
             if (System.IO.File.Exists(filename) == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
                 return false;
             }
 
@@ -1815,7 +1815,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CameraSettingQuality));
 
             //デシリアライズ
-            this._CameraSettingQuality = (CameraSettingQuality)serializer.Deserialize(fs);
+            this._cameraSettingQuality = (CameraSettingQuality)serializer.Deserialize(fs);
 
             fs.Close();
 
@@ -1834,7 +1834,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //カメラフレームレート情報の定義ファイルが存在有無
             if (System.IO.File.Exists(filename) == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
                 return false;
             }
 
@@ -1843,7 +1843,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CameraSettingRate));
 
             //デシリアライズ
-            this._CameraSettingRate = (CameraSettingRate)serializer.Deserialize(fs);
+            this._cameraSettingRate = (CameraSettingRate)serializer.Deserialize(fs);
 
             fs.Close();
 
@@ -1863,7 +1863,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //カメラ解像度情報の定義ファイルが存在有無
             if (System.IO.File.Exists(filename) == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
                 return false;
             }
 
@@ -1872,7 +1872,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CameraSettingResolution));
 
             //デシリアライズ
-            this._CameraSettingResolution = (CameraSettingResolution)serializer.Deserialize(fs);
+            this._cameraSettingResolution = (CameraSettingResolution)serializer.Deserialize(fs);
 
             fs.Close();
 
@@ -1892,7 +1892,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             //カメラ符合化情報の定義ファイルが存在有無
             if (System.IO.File.Exists(filename) == false)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEEXISTS + filename);
                 return false;
             }
 
@@ -1901,7 +1901,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(CameraSetting));
 
             //デシリアライズ
-            this._CameraSetting = (CameraSetting)serializer.Deserialize(fs);
+            this._cameraSetting = (CameraSetting)serializer.Deserialize(fs);
 
             fs.Close();
 
@@ -1914,21 +1914,21 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public bool CheckReadResolution()
         {
-            if (this._CameraSettingResolution == null)
+            if (this._cameraSettingResolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return false;
             }
 
-            if (this._CameraSettingResolution.resolutionlist == null)
+            if (this._cameraSettingResolution.resolutionlist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORESOLUTIONLIST + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORESOLUTIONLIST + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return false;
             }
 
-            if (this._CameraSettingResolution.resolutionlist.resolution == null)
+            if (this._cameraSettingResolution.resolutionlist.resolution == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORESOLUTION + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NORESOLUTION + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return false;
             }
             return true;
@@ -1940,21 +1940,21 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public bool CheckReadQuality()
         {
-            if (this._CameraSettingQuality == null)
+            if (this._cameraSettingQuality == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return false;
             }
 
-            if (this._CameraSettingQuality.qualitylist == null)
+            if (this._cameraSettingQuality.qualitylist == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOREQUALITYLIST + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOREQUALITYLIST + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return false;
             }
 
-            if (this._CameraSettingQuality.qualitylist.quality == null)
+            if (this._cameraSettingQuality.qualitylist.quality == null)
             {
-                APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOQUALITY + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOQUALITY + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_QUALITY);
                 return false;
             }
             return true;
@@ -1979,7 +1979,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             strBuilder.AppendLine("filename=" + fileName);
             string message = strBuilder.ToString();
 
-            APLog.PrintEx(LOG_MSG_TITTLE, APLog.LogLevel.Error, message);
+            APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, message);
 
             if (ConstantManager.Instance.GetAsInt("ShowInvalidMessage") == 1)
             {

@@ -99,7 +99,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         private static LineupValue _lineup = LineupValue.None;
         private static List<OptionFunction> _optionList = new List<OptionFunction>();
         private static DestinationType _destination = DestinationType.None;
-        private static String _CameraTitlefileName = String.Format("{0}\\CameraTitle.csv", GetCameraTitlePath());
+        private static String _cameraTitleFileName = String.Format("{0}\\CameraTitle.csv", GetCameraTitlePath());
 
 
         #region プロパティ定義
@@ -333,11 +333,11 @@ namespace Lorvolin.Bus.Asx.FW.Common
             // 一時領域
             string cameraEquipmentUrl = "";
             int cameraCh = 0;
-            string camerTitle1 = "";
-            string camerTitle2 = "";
+            string cameraTitle1 = "";
+            string cameraTitle2 = "";
             try
             {
-                using (StreamReader rd = new StreamReader(_CameraTitlefileName) )
+                using (StreamReader rd = new StreamReader(_cameraTitleFileName) )
                 {
                     while (rd.EndOfStream == false)
                     {
@@ -350,8 +350,8 @@ namespace Lorvolin.Bus.Asx.FW.Common
                                 //1始まりとする
                                 cameraCh = 1;
                             }
-                            camerTitle1 = values[2];
-                            camerTitle2 = values[3];
+                            cameraTitle1 = values[2];
+                            cameraTitle2 = values[3];
 
                             // 未設定の場合は初期生成
                             if (_cameraTitleList.ContainsKey(cameraEquipmentUrl) == false)
@@ -363,8 +363,8 @@ namespace Lorvolin.Bus.Asx.FW.Common
                             if (_cameraTitleList[cameraEquipmentUrl].ContainsKey(cameraCh) == false)
                             {
                                 CameraTitleInfo info;
-                                info.title1 = camerTitle1;
-                                info.title2 = camerTitle2;
+                                info.title1 = cameraTitle1;
+                                info.title2 = cameraTitle2;
                                 _cameraTitleList[cameraEquipmentUrl].Add(cameraCh, info);
                             }
                         }
@@ -384,13 +384,13 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public string GetAsString(string key)
         {
             //値初期化
-            string cnt = string.Empty;
+            string value = string.Empty;
             if (_constants.ContainsKey(key))
-                cnt = _constants[key];
+                value = _constants[key];
             else
                 throw new ArgumentException("キー名:" + key + "は定数定義xmlに存在しない");
 
-            return cnt;
+            return value;
         }
 
         public int GetAsInt(string key)
@@ -977,19 +977,19 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
             try
             {
-                string[] _ver = new string[] { "0", "0", "0", "0" };
+                string[] versionParts = new string[] { "0", "0", "0", "0" };
                 foreach (System.Management.ManagementObject managementObject in managementObjectCollection)
                 {
                     if (managementObject["Version"] != null)
                     {
-                        _ver = managementObject["Version"].ToString().Split('.');
+                        versionParts = managementObject["Version"].ToString().Split('.');
                     }
                 }
 
-                if (_ver.Length == 3)
+                if (versionParts.Length == 3)
                 {
                     int i = 0;
-                    foreach (string buf in _ver)
+                    foreach (string buf in versionParts)
                     {
                         osVersion[i] = int.Parse(buf);
                         i++;
@@ -1014,12 +1014,12 @@ namespace Lorvolin.Bus.Asx.FW.Common
         /// <returns></returns>
         public int CheckOSVersion(string osVersion)
         {
-            string[] _ver = osVersion.Split('.');
+            string[] versionParts = osVersion.Split('.');
             int[] fileOSVersion = new int[3];
-            if (_ver.Length == 3)
+            if (versionParts.Length == 3)
             {
                 int i = 0;
-                foreach (string buf in _ver)
+                foreach (string buf in versionParts)
                 {
                     fileOSVersion[i] = int.Parse(buf);
                     i++;

@@ -16,7 +16,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
     /// </summary>
     public class RecorderSettingManager
     {
-        private const string LOG_MSG_TITTLE = "RecorderSettingXMLData";
+        private const string LOG_MSG_TITLE = "RecorderSettingXMLData";
 
         private static RecorderSettingManager _instance;
 
@@ -79,7 +79,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             modelinfolist info = cameras.modelinfolist.FirstOrDefault(prm => !string.IsNullOrEmpty(model) && model.EndsWith(prm.cameraname));
             if (info == null)
             {
-                APLog.Print(LOG_MSG_TITTLE, APLog.LogLevel.Debug, "No target model data - param: recorderid=" + recorderid + ", model=" + model + ", version=" + version);
+                APLog.Print(LOG_MSG_TITLE, APLog.LogLevel.Debug, "No target model data - param: recorderid=" + recorderid + ", model=" + model + ", version=" + version);
                 return null;
             }
             return info.resolutionlist;
@@ -118,7 +118,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         {
             if (File.Exists(fileName) == false)
             {
-                APLog.Print(LOG_MSG_TITTLE, APLog.LogLevel.Error, "File does not exist:" + fileName);
+                APLog.Print(LOG_MSG_TITLE, APLog.LogLevel.Error, "File does not exist:" + fileName);
                 return null;
             }
             using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
@@ -143,7 +143,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             RecorderSettingResolution setting = Latest(candidates, prm => prm.version, version);
             if (setting == null)
             {
-                APLog.Print(LOG_MSG_TITTLE, APLog.LogLevel.Debug, "No recorder resolution data - param: recorder=" + recorder + ", version=" + version);
+                APLog.Print(LOG_MSG_TITLE, APLog.LogLevel.Debug, "No recorder resolution data - param: recorder=" + recorder + ", version=" + version);
             }
             return setting;
         }

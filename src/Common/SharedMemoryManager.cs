@@ -48,7 +48,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
         //----------------------------------------------
         // WriteMemoryMap
         //----------------------------------------------
-        public static void WriteMemoryMap(SharedMemoryName mapName, byte[] date)
+        public static void WriteMemoryMap(SharedMemoryName mapName, byte[] data)
         {
             try
             {
@@ -61,7 +61,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                     using (MemoryMappedViewStream ms = mmf.CreateViewStream())
                     {
                         BinaryWriter sw = new BinaryWriter(ms);
-                        sw.Write(date);
+                        sw.Write(data);
                     }
                 }
             }
@@ -75,7 +75,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             }
         }
 
-        public static void WriteMemoryMap(SharedMemoryName mapName, byte[] date, int index, int count)
+        public static void WriteMemoryMap(SharedMemoryName mapName, byte[] data, int index, int count)
         {
             try
             {
@@ -90,7 +90,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                     {
                         BinaryWriter sw = new BinaryWriter(ms);
                         //書く
-                        sw.Write(date, index, count);
+                        sw.Write(data, index, count);
                     }
                 }
             }

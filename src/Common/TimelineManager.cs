@@ -70,10 +70,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public int GetAsInt(string key)
         {
             string s = GetAsString(key);
-            int i;
-            if (Int32.TryParse(s, out i))
+            int value;
+            if (Int32.TryParse(s, out value))
             {
-                return i;
+                return value;
             }
             throw new ArgumentException("キー名:" + key + " 値:" + s + "はint型へ変換できない");
         }
@@ -99,10 +99,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public DateTime GetAsDateTime(string key)
         {
             string s = GetAsString(key);
-            DateTime i;
-            if (DateTime.TryParse(s, out i))
+            DateTime value;
+            if (DateTime.TryParse(s, out value))
             {
-                return i;
+                return value;
             }
             throw new ArgumentException("キー名:" + key + " 値:" + s + "はDateTime型へ変換できない");
         }
@@ -114,10 +114,10 @@ namespace Lorvolin.Bus.Asx.FW.Common
         public TimeSpan GetAsTimeSpan(string key)
         {
             string s = GetAsString(key);
-            TimeSpan i;
-            if (TimeSpan.TryParse(s, out i))
+            TimeSpan value;
+            if (TimeSpan.TryParse(s, out value))
             {
-                return i;
+                return value;
             }
             throw new ArgumentException("キー名:" + key + " 値:" + s + "はTimeSpan型へ変換できない");
         }

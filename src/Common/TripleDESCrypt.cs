@@ -157,7 +157,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
         }
 
-        private static string ArrayTorHexStrnig(byte[] aryQuery)
+        private static string ArrayToHexString(byte[] aryQuery)
         {
             if (aryQuery == null || aryQuery.Length == 0)
             {
@@ -173,22 +173,22 @@ namespace Lorvolin.Bus.Asx.FW.Common
 
         }
 
-        private static byte[] HexStrnigToArray(string sCyptData)
+        private static byte[] HexStringToArray(string sCryptData)
         {
-            if (String.IsNullOrEmpty(sCyptData))
+            if (String.IsNullOrEmpty(sCryptData))
             {
                 return new byte[] { };
             }
 
 
             //16進数文字列を変換してbyte配列で帰す
-            byte[] bCyptData = new byte[sCyptData.Length / 2];
-            for (int i = 0; i < bCyptData.Length; i++)
+            byte[] bCryptData = new byte[sCryptData.Length / 2];
+            for (int i = 0; i < bCryptData.Length; i++)
             {
-                string abc = sCyptData.Substring(i * 2, 2);
-                bCyptData[i] = byte.Parse(abc, System.Globalization.NumberStyles.HexNumber);
+                string hexByte = sCryptData.Substring(i * 2, 2);
+                bCryptData[i] = byte.Parse(hexByte, System.Globalization.NumberStyles.HexNumber);
             }
-            return bCyptData;
+            return bCryptData;
         }
     }
 }
