@@ -475,188 +475,171 @@ namespace Lorvolin.Bus.Asx.FW.CgiLib
 
                 for (int i = 0; i < _retryFrequency + 1; i++)
                 {
-                    using (StreamReader sr1 = null)
+                    try
                     {
-                        try
+                        HttpWebRequest req = (HttpWebRequest)WebRequest.Create(_prefix);
+                        req.KeepAlive = false;
+                        APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() cgi:" + _urlPrefix + _cgiSentence);
+                        //UserIDが指定されたときだけ認証情報を追加する。
+                        if (_userId != null)
                         {
-                            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(_prefix);
-                            req.KeepAlive = false;
-                            APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() cgi:" + _urlPrefix + _cgiSentence);
-                            //UserIDが指定されたときだけ認証情報を追加する。
-                            if (_userId != null)
+                            CredentialCache cc = new CredentialCache();
+                            SecureString sp = new SecureString();
+
+                            if (_password != null) { sp = _password; }
+
+                            //Basic認証かDigest認証かどちらかを指定します。
+                            if (_authenticationType == AuthenticationType.Basic)
                             {
-                                CredentialCache cc = new CredentialCache();
-                                SecureString sp = new SecureString();
-
-                                if (_password != null) { sp = _password; }
-
-                                //Basic認証かDigest認証かどちらかを指定します。
-                                if (_authenticationType == AuthenticationType.Basic)
-                                {
-                                    cc.Add(new Uri(_urlPrefix + _cgiSentence), "Basic", new NetworkCredential(_userId, sp));
-                                }
-                                else
-                                {
-                                    cc.Add(new Uri(_urlPrefix + _cgiSentence), "Digest", new NetworkCredential(_userId, sp));
-                                }
-                                req.PreAuthenticate = false;
-                                req.Credentials = cc;
-                            }
-
-                            req.ServerCertificateValidationCallback = OnRemoteCertificateValidationCallback;
-
-                            //タイムアウト値追加
-                            req.Timeout = _timeout;
-
-                            //プロキシを指定
-                            req.Proxy = _proxy;
-
-                            if (0 < _readWriteTimeout)
-                            {
-                                req.ReadWriteTimeout = _readWriteTimeout;
-                            }
-
-                            HttpWebResponse resp = null;
-                            if (_threadActionMode)
-                            {
-                                AsynchronousSend(req);
-                                return;
+                                cc.Add(new Uri(_urlPrefix + _cgiSentence), "Basic", new NetworkCredential(_userId, sp));
                             }
                             else
                             {
-                                try
+                                cc.Add(new Uri(_urlPrefix + _cgiSentence), "Digest", new NetworkCredential(_userId, sp));
+                            }
+                            req.PreAuthenticate = false;
+                            req.Credentials = cc;
+                        }
+
+                        req.ServerCertificateValidationCallback = OnRemoteCertificateValidationCallback;
+
+                        //タイムアウト値追加
+                        req.Timeout = _timeout;
+
+                        //プロキシを指定
+                        req.Proxy = _proxy;
+
+                        if (0 < _readWriteTimeout)
+                        {
+                            req.ReadWriteTimeout = _readWriteTimeout;
+                        }
+
+                        HttpWebResponse resp = null;
+                        if (_threadActionMode)
+                        {
+                            AsynchronousSend(req);
+                            return;
+                        }
+                        else
+                        {
+                            try
+                            {
+                                resp = (HttpWebResponse)req.GetResponse();
+                                _statusCode = resp.StatusCode;
+                                APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() Http StatusCode:" + _statusCode.ToString());
+
+                                BinaryReader br = new BinaryReader(resp.GetResponseStream(), System.Text.Encoding.UTF8);
+                                MemoryStream mstream = new MemoryStream();
+                                byte[] buffer = new byte[32768];
+                                int size;
+                                while (0 < (size = br.Read(buffer, 0, buffer.Length)))
                                 {
-                                    resp = (HttpWebResponse)req.GetResponse();
-                                    _statusCode = resp.StatusCode;
+                                    mstream.Write(buffer, 0, size);
+                                }
+                                _httpBody = mstream.ToArray();
+                                mstream.Close();
+
+                                _cgiRetSentence = _security.DecodResponse(_httpBody, _orgUri.Host, System.Text.Encoding.UTF8);
+                                _security.UidCtl(_orgUri, _cgiRetSentence);
+                                this._as60Err = _security.AS60ERR;
+
+                                if (_cgiSentence.Contains("get_mp4_file") || _cgiSentence.Contains("get_mov"))
+                                {
+                                    APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() mp4 File Data.");
+                                }
+                                else if (_cgiSentence.Contains("/cgi-bin/camera"))
+                                {
+                                    APLog.Print("HttpConnection", APLog.LogLevel.Information, "Send() Camera Image Data.");
+                                }
+                                else
+                                {
+                                    APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() " + _cgiRetSentence);
+                                }
+                            }
+                            catch (WebException ex)
+                            {
+                                if (ex.Response != null)
+                                {
+                                    List<string> wwwAuthenticateContents = new List<string>();
+                                    HttpWebResponse resp1 = (HttpWebResponse)ex.Response;
+                                    WebHeaderCollection hWebHeaderCollection = resp1.Headers;
+                                    if (Array.IndexOf(hWebHeaderCollection.AllKeys, "WWW-Authenticate") != -1)
+                                    {
+                                        string[] wwwAuthenticate = hWebHeaderCollection.GetValues("WWW-Authenticate");
+                                        foreach (string wwwAuthenticateContent in wwwAuthenticate)
+                                        {
+                                            wwwAuthenticateContents.Add(wwwAuthenticateContent);
+                                        }
+                                        if (wwwAuthenticateContents.Count == 1)
+                                        {
+                                            if (_authenticationType == AuthenticationType.Basic)
+                                            {
+                                                if (wwwAuthenticateContents[0].Contains("Basic") == false)
+                                                {
+                                                    this._authenticationErr = true;
+                                                }
+                                            }
+                                            else
+                                            {
+                                                if (wwwAuthenticateContents[0].Contains("Digest") == false)
+                                                {
+                                                    this._authenticationErr = true;
+                                                }
+                                            }
+                                        }
+                                    }
+
+                                    _statusCode = resp1.StatusCode;
+                                    resp1.Close();
                                     APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() Http StatusCode:" + _statusCode.ToString());
-
-                                    BinaryReader br = new BinaryReader(resp.GetResponseStream(), System.Text.Encoding.UTF8);
-                                    MemoryStream mstream = new MemoryStream();
-                                    byte[] buffer = new byte[32768];
-                                    int size;
-                                    while (0 < (size = br.Read(buffer, 0, buffer.Length)))
+                                    if (_notRetryAtStatusNG)
                                     {
-                                        mstream.Write(buffer, 0, size);
-                                    }
-                                    _httpBody = mstream.ToArray();
-                                    mstream.Close();
-
-                                    _cgiRetSentence = _security.DecodResponse(_httpBody, _orgUri.Host, System.Text.Encoding.UTF8);
-                                    _security.UidCtl(_orgUri, _cgiRetSentence);
-                                    this._as60Err = _security.AS60ERR;
-
-                                    if (_cgiSentence.Contains("get_mp4_file") || _cgiSentence.Contains("get_mov"))
-                                    {
-                                        APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() mp4 File Data.");
-                                    }
-                                    else if (_cgiSentence.Contains("/cgi-bin/camera"))
-                                    {
-                                        APLog.Print("HttpConnection", APLog.LogLevel.Information, "Send() Camera Image Data.");
-                                    }
-                                    else
-                                    {
-                                        APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() " + _cgiRetSentence);
+                                        // Statusコードが200 以外の場合はリトライしない or OK以外はリトライしない場合
+                                        break;
                                     }
                                 }
-                                catch (WebException ex)
+                                else
                                 {
-                                    if (ex.Response != null)
-                                    {
-                                        List<string> wwwAuthenticateContents = new List<string>();
-                                        HttpWebResponse resp1 = (HttpWebResponse)ex.Response;
-                                        WebHeaderCollection hWebHeaderCollection = resp1.Headers;
-                                        if (Array.IndexOf(hWebHeaderCollection.AllKeys, "WWW-Authenticate") != -1)
-                                        {
-                                            string[] wwwAuthenticate = hWebHeaderCollection.GetValues("WWW-Authenticate");
-                                            foreach (string wwwAuthenticateContent in wwwAuthenticate)
-                                            {
-                                                wwwAuthenticateContents.Add(wwwAuthenticateContent);
-                                            }
-                                            if (wwwAuthenticateContents.Count == 1)
-                                            {
-                                                if (_authenticationType == AuthenticationType.Basic)
-                                                {
-                                                    if (wwwAuthenticateContents[0].Contains("Basic") == false)
-                                                    {
-                                                        this._authenticationErr = true;
-                                                    }
-                                                }
-                                                else
-                                                {
-                                                    if (wwwAuthenticateContents[0].Contains("Digest") == false)
-                                                    {
-                                                        this._authenticationErr = true;
-                                                    }
-                                                }
-                                            }
-                                        }
-
-                                        _statusCode = resp1.StatusCode;
-                                        resp1.Close();
-                                        APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() Http StatusCode:" + _statusCode.ToString());
-                                        if (_notRetryAtStatusNG)
-                                        {
-                                            // Statusコードが200 以外の場合はリトライしない or OK以外はリトライしない場合
-                                            break;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() ex.Response=null");
-                                        throw;
-                                    }
-
-                                    if (i != _retryFrequency)
-                                    {
-                                        throw;
-                                    }
+                                    APLog.Print("HttpConnection", APLog.LogLevel.Information, "AsyncSend() ex.Response=null");
+                                    throw;
                                 }
-                                finally
+
+                                if (i != _retryFrequency)
                                 {
-                                    try
-                                    {
-                                        if (resp != null)
-                                        {
-                                            resp.Close();
-                                        }
-                                    }
-                                    catch
-                                    {
-                                        throw;
-                                    }
+                                    throw;
                                 }
-                                break;
                             }
-
+                            finally
+                            {
+                                if (resp != null)
+                                {
+                                    resp.Close();
+                                }
+                            }
+                            break;
                         }
-                        catch (Exception ex)
+
+                    }
+                    catch (Exception ex)
+                    {
+                        APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() ex=" + ex.ToString());
+
+                        if ( ( this._retryFrequency + 1 != 1 ) && ( i != this._retryFrequency ) )
                         {
-                            APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() ex=" + ex.ToString());
-
-                            if ( ( this._retryFrequency + 1 != 1 ) && ( i != this._retryFrequency ) )
-                            {
-                                Thread.Sleep( _retryWaitingTime );
-                            }
-
-                            if (i == _retryFrequency)
-                            {
-                                APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() リトライ失敗");
-
-                                this._isErr = true;
-                                this._exception = ex;
-                                if (_exception.GetType() !=typeof(WebException))
-                                {
-                                    APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() ★NotWebException ex=" + ex.ToString());
-                                }
-                                throw;
-                            }
+                            Thread.Sleep( _retryWaitingTime );
                         }
-                        finally
+
+                        if (i == _retryFrequency)
                         {
-                            if (sr1 != null)
+                            APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() リトライ失敗");
+
+                            this._isErr = true;
+                            this._exception = ex;
+                            if (_exception.GetType() !=typeof(WebException))
                             {
-                                sr1.Close();
+                                APLog.Print("HttpConnection", APLog.LogLevel.Debug, "AsyncSend() ★NotWebException ex=" + ex.ToString());
                             }
+                            throw;
                         }
                     }
                 }
