@@ -247,7 +247,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
             List<model> listdata = new List<model>();
             if (this._cameraSetting == null)
             {
-                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + "CameraSetting.xml");
+                APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                 return listdata;
             }
 
@@ -257,7 +257,7 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 var camsetlist = this._cameraSetting.camsettinglist.Where(prm => prm.category == cat.id).DefaultIfEmpty(null).First();
                 if (camsetlist == null)
                 {
-                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + "CameraSetting.xml");
+                    APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOCAMERACATEGORY + LOG_MSG_ERROR_PARAMETER + "category=" + cat.id.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING);
                     continue;
                 }
 
@@ -296,19 +296,19 @@ namespace Lorvolin.Bus.Asx.FW.Common
                 APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_FILEUNREAD + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
                 return null;
             }
-            int mitnId = 0;
+            int resolutionId = 0;
             resolution widthResolution = this._cameraSettingResolution.resolutionlist.resolution.Where(prm => prm.width == width).Where(prm => prm.height == height).DefaultIfEmpty(null).First();
 
             if (widthResolution != null)
             {
-                mitnId = widthResolution.id;
+                resolutionId = widthResolution.id;
             }
             else
             {
                 APLog.PrintEx(LOG_MSG_TITLE, APLog.LogLevel.Error, LOG_MSG_ERROR_NOTARGETRESOLUTIONDATA + LOG_MSG_ERROR_PARAMETER + "width=" + width.ToString() + ", height=" + height.ToString() + LOG_MSG_ERROR_FILENAME + "\\" + LOG_MSG_FILE_NAME_CAMERA_SETTING_RESOLUTION);
             }
 
-            return GetRecParamResolutionId(recorder, mitnId, version);
+            return GetRecParamResolutionId(recorder, resolutionId, version);
         }
 
         /// <summary>
