@@ -1050,7 +1050,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 
                         // カメラ番号の判定、復写が許せないか
 
-                        for (int i = 0; i <= _posInfo.Count; i++)
+                        for (int i = 0; i < _posInfo.Count; i++)
                         {
                             for (int j = i + 1; j < _posInfo.Count; j++)
                             {
@@ -1061,7 +1061,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                             }
                         }
 
-                        for (int i = 0; i <= _posInfo.Count; i++)
+                        for (int i = 0; i < _posInfo.Count; i++)
                         {
                             for (int j = i + 1; j < _posInfo.Count; j++)
                             {
@@ -1105,7 +1105,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
 
                         // カメラ番号の判定、復写が許せないか
 
-                        for (int i = 0; i <= _posInfo.Count; i++)
+                        for (int i = 0; i < _posInfo.Count; i++)
                         {
                             for (int j = i + 1; j < _posInfo.Count; j++)
                             {
@@ -1120,7 +1120,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                         {
                             for (int j = i + 1; j < _posInfo.Count; j++)
                             {
-                                if ((_posInfo[i].camereNo == _posInfo[j].camereNo)  && (_posInfo[i].camereNo != 0))
+                                if ((_posInfo[i].camereNo == _posInfo[j].camereNo) && (_posInfo[i].camereNo != 0))
                                 {
                                     return false;
                                 }
@@ -1170,7 +1170,7 @@ namespace Lorvolin.Bus.Asx.FW.HttpCommandLib
                         // POSNoの重複は考慮しない(先にあるものを表示した後に上書きで表示)
                         // カメラ番号の判定、復写が許せないか
 
-                        for (int i = 0; i <= _posInfo.Count; i++)
+                        for (int i = 0; i < _posInfo.Count; i++)
                         {
                             for (int j = i + 1; j < _posInfo.Count; j++)
                             {
