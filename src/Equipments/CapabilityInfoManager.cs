@@ -482,11 +482,11 @@ namespace Lorvolin.Bus.Asx.FW.Equipments
                     else
                     {
                         // PTZ対応有無が差分のある場合
-                        string div = "video_server.cam_ctrl.ptz.supported";
+                        string ptzSupportedKey = "video_server.cam_ctrl.ptz.supported";
                         string[] dicTemp;
                         string[] kvpTempValue;
-                        if (Search(_xmlInfoDictionary[kvpTemp.Key].ConvertedData, div, out dicTemp) == true &&
-                            Search(kvpTemp.Value.ConvertedData, div, out kvpTempValue) == true)
+                        if (Search(_xmlInfoDictionary[kvpTemp.Key].ConvertedData, ptzSupportedKey, out dicTemp) == true &&
+                            Search(kvpTemp.Value.ConvertedData, ptzSupportedKey, out kvpTempValue) == true)
                         {
                             if (dicTemp[0] != kvpTempValue[0])
                             {
